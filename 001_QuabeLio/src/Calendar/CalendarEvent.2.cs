@@ -1,0 +1,20 @@
+using QuabeLio.Descriptors;
+
+namespace QuabeLio.Calendar
+{
+    /// <summary>
+    /// Kind of change seen on a calendar item.
+    /// </summary>
+    public enum EventType
+    {
+        ItemChanged,
+        ItemRemoved,
+        ItemAdded,
+        ItemCopied
+    }
+
+    public interface ICalendarEventQueue
+    {
+        void Enqueue(CalendarEvent calendarEvent);
+    }
+}

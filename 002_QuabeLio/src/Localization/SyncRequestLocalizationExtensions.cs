@@ -1,0 +1,34 @@
+namespace QuabeLio.Localization
+{
+    using Booking;
+    using Descriptors;
+
+    using QuabeLio;
+
+    public static class SyncRequestLocalizationExtensions
+    {
+        public static string GetBusyDialogStatusMessage(this SyncRequest syncRequest, RecurrenceState recurrenceState)
+        {
+            switch (syncRequest.Action)
+            {
+                case SyncAction.UpdateAppointment:
+                    // Only updates of a recurring series master get their own message; other
+                    // updates fall through to the generic one.
+                    if (recurrenceState == RecurrenceState.Master)
+                    {
+                        return Localizer.Localize(Messages.CompletingRecurrenceInTallerelBooking);
+                    }
+                    break;
+
+                case SyncAction.DeleteAppointment:
+                    return Localizer.Localize(Messages.DeletingTheMeetingInTallerelBooking);
+
+                case SyncAction.CancelAppointment:
+                    return Localizer.Localize(Messages.CancellingTheMeetingInTallerelBooking);
+            }
+
+            // Copy requests and all other actions use the generic processing message.
+            return Localizer.Localize(Messages.ProcessingTheMeetingInTallerelBooking);
+        }
+    }
+}
