@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace QuabeLio
 {
-    internal class Constants
+    public static partial class Constants
     {
         public static readonly Regex LegacyExchangeDistinguishedNameRegex = new Regex(@"(?<ADDR>/o=.*?(/cn=[^/]*)*/cn=(?<NAME>[^\u0000]*))", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant);
     }

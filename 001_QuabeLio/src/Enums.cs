@@ -14,6 +14,7 @@ namespace QuabeLio
     /// </summary>
     public enum ExchangeConnectionMode
     {
+        Unknown = -1,
         NoExchange = 0,
         Offline = 100,
         CachedOffline = 200,
@@ -30,7 +31,8 @@ namespace QuabeLio
         ApptNotRecurring,
         ApptMaster,
         ApptOccurrence,
-        ApptException
+        ApptException,
+        Closed
     }
 
     /// <summary>

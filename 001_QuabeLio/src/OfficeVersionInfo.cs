@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Microsoft.Win32;
 using Tallerel.Utils;
+using OperatingSystem = Tallerel.Utils.OperatingSystem;
 
 namespace QuabeLio
 {

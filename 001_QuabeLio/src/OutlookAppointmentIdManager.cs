@@ -24,7 +24,7 @@ namespace QuabeLio
 
         static IDictionary<string, string> CreateIdMap()
         {
-            return OutlookContext.Current.CreateIdMap();
+            return ((OutlookContext)OutlookContext.Current).CreateIdMap();
         }
 
         // Returns an ID for the given item; new items always get a fresh one.

@@ -1,3 +1,4 @@
+using System;
 using Tallerel.Interchange;
 using QuabeLio.Descriptors;
 

@@ -5,7 +5,7 @@ namespace QuabeLio
 	/// <summary>
 	/// Summary description for Constants.
 	/// </summary>
-	public static class Constants
+	public static partial class Constants
 	{
 		public const string LoggedInString = "LoggedIn";
 		public const string LoggedOutString = "LoggedOut";

@@ -58,7 +58,7 @@ namespace QuabeLio.Localization
 
         private static ILocalizationResourceProvider GetLocalizationResourceProvider()
         {
-            return OutlookContext.Current == null ? new EmptyLocalizationResourceProvider() : new DefaultLocalizationResourceProvider();
+            return OutlookContext.Current == null ? (ILocalizationResourceProvider)new EmptyLocalizationResourceProvider() : new DefaultLocalizationResourceProvider();
         }
 
         /// <summary>

@@ -272,7 +272,7 @@ namespace QuabeLio.Mapi
                 Bitness bitness = Tallerel.Utils.OperatingSystem.GetProcessBitness();
                 // MAPINAMEID has different layouts for 32-bit and 64-bit processes, so the struct
                 // written into the buffer has to match the process bitness.
-                Type nameIdType = bitness == Bitness.Bit32 ? typeof(MAPINAMEID_lID_32Bit) : typeof(MAPINAMEID_lID_64Bit);
+                Type nameIdType = bitness == Bitness.x32 ? typeof(MAPINAMEID_lID_32Bit) : typeof(MAPINAMEID_lID_64Bit);
                 // The name ID must live in MAPI-allocated memory so that MAPIFreeBuffer can
                 // release it in the finally block.
                 if (MAPIAllocateBuffer((uint)Marshal.SizeOf(nameIdType), out nameId) != S_OK)
@@ -283,7 +283,7 @@ namespace QuabeLio.Mapi
                 // lpguid points to unmanaged memory that is freed only after GetIDsFromNames has
                 // returned.
                 guidPointer = Pointers.ToIntPtr(propertySetGuid);
-                if (bitness == Bitness.Bit32)
+                if (bitness == Bitness.x32)
                 {
                     var nameId32 = new MAPINAMEID_lID_32Bit { lpguid = guidPointer, ulKind = MNID_ID, lID = namedProperty.PropertyName };
                     Marshal.StructureToPtr(nameId32, nameId, true);
@@ -448,7 +448,7 @@ namespace QuabeLio.Mapi
 
             public void NativeHrGetOneProp(IntPtr pmp, uint ulPropTag, out IntPtr ppprop)
             {
-                if (ProcessBitness == Bitness.Bit32)
+                if (ProcessBitness == Bitness.x32)
                 {
                     HrGetOneProp(pmp, ulPropTag, out ppprop);
                     return;
@@ -458,7 +458,7 @@ namespace QuabeLio.Mapi
 
             public void NativeHrSetOneProp(IntPtr pmp, IntPtr pprop)
             {
-                if (ProcessBitness == Bitness.Bit32)
+                if (ProcessBitness == Bitness.x32)
                 {
                     HrSetOneProp(pmp, pprop);
                     return;
@@ -468,7 +468,7 @@ namespace QuabeLio.Mapi
 
             public void NativeMAPIFreeBuffer(IntPtr lpBuffer)
             {
-                if (ProcessBitness == Bitness.Bit32)
+                if (ProcessBitness == Bitness.x32)
                 {
                     MAPIFreeBuffer(lpBuffer);
                     return;

@@ -22,7 +22,8 @@ namespace QuabeLio.Web
         public enum CompletionStatus
         {
             Success,
-            Failure
+            Failure,
+            InteractionRequired
         }
         
         private IWebBrowser _browser = null;

@@ -274,7 +274,7 @@ namespace QuabeLio.Booking {
                 if (Appointment.IsCancelled) {
                     // Only sent, non-occurrence items send a delete. Cancelling a single
                     // occurrence or an unsent item sends nothing.
-                    if (Appointment.WasSent && Appointment.RecurrenceState != RecurrenceState.Occurrence) {
+                    if (Appointment.WasSent && Appointment.RecurrenceState != RecurrenceState.ApptOccurrence) {
                         _descriptorCache.RemoveDescriptor(Appointment.GetAppointmentId());
                         var descriptor = Appointment.ToFullDescriptor();
                         PerformSyncRequest(SyncRequest.CreateDeleteRequest(descriptor, GetType().Name));

@@ -105,7 +105,7 @@ namespace QuabeLio.Booking
 
         private AppointmentDescriptor CreateAppointmentDescriptor()
         {
-            var descriptor = this.appointment.ToFullDescriptor(ParticipantResolution.HeadersAndRecipients);
+            var descriptor = this.appointment.ToFullDescriptor(ParticipantResolution.ExcludeFreeBusy);
             this.LogBrowserScenarioAppointment(descriptor);
             return descriptor;
         }

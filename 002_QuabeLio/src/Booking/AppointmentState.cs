@@ -589,7 +589,7 @@ namespace QuabeLio.Booking
 
         public bool IsRecurring
         {
-            get { return State != RecurrenceState.NotRecurring; }
+            get { return State != RecurrenceState.ApptNotRecurring; }
         }
     }
 }

@@ -129,7 +129,7 @@ namespace QuabeLio.Booking
         /// </summary>
         private bool ShouldPerformSynchronization()
         {
-            return CurrentState.AttachedToTallerel && appointment.RecurrenceState != RecurrenceState.Series && !IsPendingUpdateBeingSentToParticipants();
+            return CurrentState.AttachedToTallerel && appointment.RecurrenceState != RecurrenceState.ApptMaster && !IsPendingUpdateBeingSentToParticipants();
         }
 
         private bool IsPendingUpdateBeingSentToParticipants()
@@ -283,16 +283,16 @@ namespace QuabeLio.Booking
         {
             var recurrenceInfo = new RecurrenceInfo
                                  {
-                                     State = RecurrenceState.Occurrence
+                                     State = RecurrenceState.ApptOccurrence
                                  };
 
-            if (e.ChangeState != RecurrenceChangeState.Removed)
+            if (e.ChangeState != RecurrenceChangeState.Deleted)
             {
                 recurrenceInfo = new RecurrenceInfo
                                  {
-                                     State = RecurrenceState.Series,
+                                     State = RecurrenceState.ApptMaster,
                                      Infinite = e.RecurrenceHasNoEndDate,
-                                     Created = e.ChangeState == RecurrenceChangeState.Added
+                                     Created = e.ChangeState == RecurrenceChangeState.Created
                                  };
             }
 
@@ -385,7 +385,7 @@ namespace QuabeLio.Booking
 
             // WasSent separates a cancellation that reached attendees from one that was only set
             // locally.
-            if (appointment.MeetingStatus == MeetingStatus.Canceled && appointment.WasSent)
+            if (appointment.MeetingStatus == MeetingStatus.MeetingCanceled && appointment.WasSent)
             {
                 PerformTransition(state => state.OnCancelledAndClosed());
             }
@@ -412,7 +412,7 @@ namespace QuabeLio.Booking
                 return;
             }
 
-            if (appointment.MeetingStatus != MeetingStatus.Canceled)
+            if (appointment.MeetingStatus != MeetingStatus.MeetingCanceled)
             {
                 Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_301, "Event -> [Saved]:" + appointment);
 

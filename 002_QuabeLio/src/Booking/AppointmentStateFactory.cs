@@ -80,7 +80,7 @@ namespace QuabeLio.Booking
             Snapshot = AppointmentStateSnapshot.TakeSnapshot(appointment);
 
             IsInfiniteRecurrence = false;
-            recurrenceState = RecurrenceState.NotRecurring;
+            recurrenceState = RecurrenceState.ApptNotRecurring;
 
             // Recurrence state and end-date information are read only for recurring items;
             // otherwise they keep the non-recurring defaults set above.
@@ -139,7 +139,7 @@ namespace QuabeLio.Booking
 
             // A deleted occurrence normally disables the appointment; only an exception occurrence
             // goes on to build a state.
-            if (GetTallerelAppointmentStatus().ResponseCode == OutlookResponseCode.DeletedOccurrence && recurrenceState != RecurrenceState.Exception)
+            if (GetTallerelAppointmentStatus().ResponseCode == OutlookResponseCode.DeletedOccurrence && recurrenceState != RecurrenceState.ApptException)
             {
                 return new DisabledAppointmentState(Localizer.Localize(Booking.Messages.UnableToFindOccurrence));
             }
@@ -178,7 +178,7 @@ namespace QuabeLio.Booking
         /// </summary>
         private RecurrenceInfo CreateRecurrenceInfo()
         {
-            var recurrenceInfo = new RecurrenceInfo { State = RecurrenceState.NotRecurring };
+            var recurrenceInfo = new RecurrenceInfo { State = RecurrenceState.ApptNotRecurring };
             if (IsRecurring && !isNew)
             {
                 recurrenceInfo = new RecurrenceInfo { State = recurrenceState, Infinite = IsInfiniteRecurrence };

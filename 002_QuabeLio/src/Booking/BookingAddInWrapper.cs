@@ -53,7 +53,7 @@ namespace QuabeLio.Booking
 			var outlookVersion = Context.AddInInfo.OutlookVersion;
 			// The SP2 check applies only to Outlook 2003 and can be turned off in configuration.
 			// Any build below 11.0.7969.0 stops startup.
-			if ( outlookVersion.OfficeVersion == OfficeVersion.Outlook2003 && ShouldOutlook2003SP2CheckBePerformed() && outlookVersion.UpgradeVersion < Outlook2003SP2) {
+			if ( outlookVersion.OfficeVersion == OfficeVersion.Office2003 && ShouldOutlook2003SP2CheckBePerformed() && outlookVersion.UpgradeVersion < Outlook2003SP2) {
 				return InitializationFailureResult( Messages.RequiresMinimum2003SP2 );
 			}
 			// An empty URL is reported before a malformed one, so the user sees the more specific
@@ -102,7 +102,7 @@ namespace QuabeLio.Booking
 
 		protected override void ShutDown()
 		{
-			Log.Info(UncategorizedLogEvents.Uncategorized_286, AddIn.Context.AddInInfo.AssemblyName + " was shut down because Outlook was closed.");
+			Log.Info(UncategorizedLogEvents.Uncategorized_286, Context.AddInInfo.AssemblyName + " was shut down because Outlook was closed.");
 		}
 
 		protected override void OnIntializationFailed(AddInInitializationResult initializationResult)
@@ -139,13 +139,13 @@ namespace QuabeLio.Booking
 		protected override void OnModuleInitializationFailed(ModuleInitializationFailureEventsArgs e)
 		{
 			var description = string.Format("Initalization of module '{0}' failed: {1}({2})", e.Module.GetType().Name, e.Description, e.FailureStatus);
-			// Only Error and UnsupportedOutlookVersion are logged. Other failure statuses go
+			// Only Fatal and NonFatal failures are logged. Other failure statuses go
 			// straight to the base handler.
-			if (e.FailureStatus == InitializationFailureStatus.Error)
+			if (e.FailureStatus == InitializationFailureStatus.Fatal)
 			{
 				Log.Error(UncategorizedLogEvents.Uncategorized_593, description);
 			}
-			else if (e.FailureStatus == InitializationFailureStatus.UnsupportedOutlookVersion)
+			else if (e.FailureStatus == InitializationFailureStatus.NonFatal)
 			{
 				Log.Info(UncategorizedLogEvents.Uncategorized_287, description);
 			}
@@ -188,7 +188,7 @@ namespace QuabeLio.Booking
 			ApplicationSettings.SettingsProvider = ((IBookingOutlookAddIn)AddIn).ApplicationSettingsProvider;
 			// Exceptions raised inside the resolver go to the unhandled-exception path, marked as
 			// not terminating.
-			Tallerel.IoC.Initialize(Context.CreateDependencyResolver(AddIn, exception => HandleUnhandledException(this, new UnhandledExceptionEventArgs(exception, false))));
+			Tallerel.IoC.Initialize(Context.CreateDependencyResolver(AddIn, exception => OnUnhandledExceptionOccurred(new UnhandledExceptionEventArgs(exception, false))));
 		}
 
 		private bool IsServerUrlSpecified()

@@ -4,58 +4,6 @@ using Tallerel.Localization;
 
 namespace QuabeLio.Booking
 {
-   public static class Messages
-    {
-        private static Localizable CreateForKey(string resourceKey)
-        {
-            return Localizable.Create<MessageResources>(resourceKey);
-        }
-        public static Localizable PleaseWait = CreateForKey("PleaseWait");
-        public static Localizable UnableToFindOccurrence = CreateForKey("UnableToFindOccurrence");
-        public static Localizable SaveAppointmentToReschedule = CreateForKey("SaveAppointmentToReschedule");
-        public static Localizable InfiniteRecurrenceNotSupported = CreateForKey("InfiniteRecurrenceNotSupported");
-        public static Localizable PrincipalNotLoggedIn = CreateForKey("PrincipalNotLoggedIn");
-        public static Localizable OutlookNotConnectedToExchange = CreateForKey("OutlookNotConnectedToExchange");
-        public static Localizable CouldNotConnectToServer = CreateForKey("CouldNotConnectToServer");
-        public static Localizable AppointmentOwnerNotTallerelUser = CreateForKey("AppointmentOwnerNotTallerelUser");
-        public static Localizable PrincipalNotSecretaryForAppointmentOwner = CreateForKey("PrincipalNotSecretaryForAppointmentOwner");
-        public static Localizable AddInSuspended = CreateForKey("AddInSuspended");
-        public static Localizable UnableToOpenDefaultBrowser = CreateForKey("UnableToOpenDefaultBrowser");
-        public static Localizable UnableToStart = CreateForKey("UnableToStart");
-        public static Localizable AppointmentPeriodChangedBookingsWillBeRecheduled = CreateForKey("AppointmentPeriodChangedBookingsWillBeRecheduled");
-        public static Localizable InvitedResourceIsUnavailableAtTimeSlot = CreateForKey("InvitedResourceIsUnavailableAtTimeSlot");
-        public static Localizable CompletingRecurrenceInTallerelBooking = CreateForKey("CompletingRecurrenceInTallerelBooking");
-        public static Localizable NoVersionAvailable = CreateForKey("NoVersionAvailable");
-        public static Localizable NewVersionAvailable = CreateForKey("NewVersionAvailable");
-        public static Localizable ServerUrlFormatInvalid = CreateForKey("ServerUrlFormatInvalid");
-        public static Localizable ServerUrlNotSpecified = CreateForKey("ServerUrlNotSpecified");
-        public static Localizable Synchronizing = CreateForKey("Synchronizing");
-        public static Localizable SyncStatusStart = CreateForKey("SyncStatusStart");
-        public static Localizable SyncStatusEnd = CreateForKey("SyncStatusEnd");
-        public static Localizable RequiresMinimum2003SP2 = CreateForKey("RequiresMinimum2003SP2");
-        public static Localizable RecurrenceToBeDeleted = CreateForKey("RecurrenceToBeDeleted");
-        public static Localizable RecurrenceChangesNotSupported = CreateForKey("RecurrenceChangesNotSupported");
-        public static Localizable ErrorInitializeAddin = CreateForKey("ErrorInitializeAddin");
-        public static Localizable VSTO4IssueNeedsToBeRepaired = CreateForKey("VSTO4IssueNeedsToBeRepaired");
-        public static Localizable VSTO4IssueOutlookNeedsToBeRestarted = CreateForKey("VSTO4IssueOutlookNeedsToBeRestarted");
-        public static Localizable SaveAppointmentToCreateRecurrence = CreateForKey("SaveAppointmentToCreateRecurrence");
-        public static Localizable CancellingTheMeetingInTallerelBooking = CreateForKey("CancellingTheMeetingInTallerelBooking");
-        public static Localizable DeletingTheMeetingInTallerelBooking = CreateForKey("DeletingTheMeetingInTallerelBooking");
-        public static Localizable ProcessingTheMeetingInTallerelBooking = CreateForKey("ProcessingTheMeetingInTallerelBooking");
-        public static Localizable IfAppointmentIsSavedMeetingWillBeDeleted = CreateForKey("IfAppointmentIsSavedMeetingWillBeDeleted");
-        public static Localizable PastAppointmentNotSupported = CreateForKey("PastAppointmentNotSupported");
-        public static Localizable ExistingRecurrenceNotSupported = CreateForKey("ExistingRecurrenceNotSupported");
-        public static Localizable NoBookingsOnMeeting = CreateForKey("NoBookingsOnMeeting");
-        public static Localizable AppointmentIsMeetingInvitation = CreateForKey("AppointmentIsMeetingInvitation");
-        public static Localizable LackOutlookModifyPermission = CreateForKey("LackOutlookModifyPermission");
-        public static Localizable ServerRespondedWithAnError = CreateForKey("ServerRespondedWithAnError");
-        public static Localizable PleaseContactYourSystemAdministratorToResolveTheIssue = CreateForKey("PleaseContactYourSystemAdministratorToResolveTheIssue");
-        public static Localizable MustBe = CreateForKey("MustBe");
-        public static Localizable IncompatibleInternetExplorerSettings = CreateForKey("IncompatibleInternetExplorerSettings");
-        public static Localizable OpenIndividualAppointments = CreateForKey("OpenIndividualAppointments");
-        public static Localizable SynchronizationWarningMessage = CreateForKey("SynchronizationWarningMessage");
-        public static Localizable ErrorEncountered = CreateForKey("ErrorEncountered");
-    }
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal class MessageResources {

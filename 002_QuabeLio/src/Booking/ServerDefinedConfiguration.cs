@@ -21,7 +21,7 @@ namespace QuabeLio.Booking
             CheckOnlyForAddInUpdatesOnce = false;
             SuppressJavaScriptErrors = false;
             // By default, every sync direction and deletion is allowed.
-            AllowedCalendarSyncActions = new[] { SyncAction.UpdateServer, SyncAction.UpdateClient, SyncAction.Delete };
+            AllowedCalendarSyncActions = new[] { SyncAction.Update, SyncAction.Delete };
             AllowExchangeOfflineMode = true;
             SuppressItemAddEvent = false;
         }

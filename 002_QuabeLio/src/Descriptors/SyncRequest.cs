@@ -17,7 +17,7 @@ namespace QuabeLio.Descriptors
         public static SyncRequest CreateUpdateRequest(AppointmentDescriptor appointment, string originator)
         {
             return new SyncRequest {
-                  Action = SyncAction.UpdateAppointment
+                  Action = SyncAction.Update
                 , Originator = originator
                 , Appointment = appointment
             };
@@ -26,7 +26,7 @@ namespace QuabeLio.Descriptors
         public static SyncRequest CreateCancelRequest(AppointmentDescriptor appointment, string originator)
         {
             return new SyncRequest {
-                  Action = SyncAction.CancelAppointment
+                  Action = SyncAction.Cancel
                 , Originator = originator
                 , Appointment = appointment
             };
@@ -35,7 +35,7 @@ namespace QuabeLio.Descriptors
         public static SyncRequest CreateDeleteRequest(AppointmentDescriptor appointment, string originator)
         {
             return new SyncRequest {
-                  Action = SyncAction.DeleteAppointment
+                  Action = SyncAction.Delete
                 , Originator = originator
                 , Appointment = appointment
             };
@@ -44,7 +44,7 @@ namespace QuabeLio.Descriptors
         public static SyncRequest CreateCopyRequest(AppointmentDescriptor originalAppointment, AppointmentDescriptor appointmentCopy, string originator)
         {
             return new SyncRequest {
-                  Action = SyncAction.CopyAppointment
+                  Action = SyncAction.Copy
                 , Originator = originator
                 , Appointment = originalAppointment
                 , AppointmentCopy = appointmentCopy
@@ -55,7 +55,7 @@ namespace QuabeLio.Descriptors
         {
             // With Originator "X" this gives "SyncRequest (X )"; without one, just "SyncRequest".
             string statement = "SyncRequest" + (!string.IsNullOrEmpty(Originator) ? " (" + Originator + " )" : string.Empty);
-            if (Action == SyncAction.CopyAppointment)
+            if (Action == SyncAction.Copy)
             {
                 // Copy requests describe both appointments, so AppointmentCopy must be non-null
                 // here.
@@ -76,7 +76,7 @@ namespace QuabeLio.Descriptors
         {
             // Deleted appointments are labelled as living in the deleted items folder, so
             // ParentEntryId refers to that folder. Descriptor must be non-null.
-            return (Action == SyncAction.DeleteAppointment ? "Deleted items folder EntryID: " : "Calendar folder EntryID: ") 
+            return (Action == SyncAction.Delete ? "Deleted items folder EntryID: " : "Calendar folder EntryID: ") 
                 + descriptor.ParentEntryId;
         }
     }

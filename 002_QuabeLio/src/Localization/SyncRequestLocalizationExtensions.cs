@@ -11,19 +11,19 @@ namespace QuabeLio.Localization
         {
             switch (syncRequest.Action)
             {
-                case SyncAction.UpdateAppointment:
+                case SyncAction.Update:
                     // Only updates of a recurring series master get their own message; other
                     // updates fall through to the generic one.
-                    if (recurrenceState == RecurrenceState.Master)
+                    if (recurrenceState == RecurrenceState.ApptMaster)
                     {
                         return Localizer.Localize(Messages.CompletingRecurrenceInTallerelBooking);
                     }
                     break;
 
-                case SyncAction.DeleteAppointment:
+                case SyncAction.Delete:
                     return Localizer.Localize(Messages.DeletingTheMeetingInTallerelBooking);
 
-                case SyncAction.CancelAppointment:
+                case SyncAction.Cancel:
                     return Localizer.Localize(Messages.CancellingTheMeetingInTallerelBooking);
             }
 

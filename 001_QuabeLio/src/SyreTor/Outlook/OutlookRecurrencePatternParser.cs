@@ -371,7 +371,7 @@ namespace SyreTor.Outlook
                 && descriptor.Interval == 0
                 && descriptor.MonthOfYear == 0
                 && descriptor.NumberOfOccurrences == 0
-                && descriptor.RecurrenceType == RecurrenceType.None
+                && descriptor.RecurrenceType == RecurrenceType.RecursDaily
                 && descriptor.Regenerate == false
                 && descriptor.PatternEndDate == default(DateTimeWithZone)
                 && descriptor.PatternStartDate == default(DateTimeWithZone)

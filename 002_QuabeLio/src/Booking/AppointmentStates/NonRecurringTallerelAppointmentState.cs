@@ -1,3 +1,4 @@
+using System;
 using QuabeLio.Localization;
 
 namespace QuabeLio.Booking.AppointmentStates
