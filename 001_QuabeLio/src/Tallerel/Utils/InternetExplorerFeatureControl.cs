@@ -23,7 +23,7 @@ namespace Tallerel.Utils
         }
 
         /// <summary>
-        /// The feature, e.g. FEATURE_BROWSER_EMULATION.
+        /// The feature in upper case, e.g. FEATURE_BROWSER_EMULATION.
         /// </summary>
         public string Name { get; private set; }
 
@@ -76,7 +76,9 @@ namespace Tallerel.Utils
                                 if (string.Equals(valueName, processName, StringComparison.OrdinalIgnoreCase))
                                 {
                                     var value = featureKey.GetValue(valueName);
-                                    features.Add(new InternetExplorerFeatureControl(featureName, Convert.ToString(value), valueName, featureKey.Name));
+                                    // Key names are case-insensitive; the name is given in
+                                    // upper case, as features are spelled (FEATURE_...).
+                                    features.Add(new InternetExplorerFeatureControl(featureName.ToUpperInvariant(), Convert.ToString(value), valueName, featureKey.Name));
                                 }
                             }
                         }
