@@ -13,7 +13,7 @@ namespace QuabeLio.Tests
         {
             // Localizer takes its culture and provider from the first OutlookContext; fr-FR has no
             // resources, so every key must come back in English.
-            using (new OutlookContext(new TestAddIn(CultureInfo.GetCultureInfo("fr-FR"))))
+            using (new OutlookContext(new FrameworkTests.TestAddIn()))
             {
                 Assert.Equal("Please wait", Localizer.Localize(Messages.PleaseWait));
                 Assert.Equal("The invited resource Room 1 is unavailable at this time.",
@@ -33,39 +33,6 @@ namespace QuabeLio.Tests
             }
             Assert.Equal(16, Images.AddBookings.Width);
             Assert.Equal(16, Images.TallerelIcon.Width);
-        }
-
-        private class TestAddIn : IOutlookAddIn
-        {
-            public TestAddIn(CultureInfo culture)
-            {
-                CurrentCulture = culture;
-            }
-
-            public OutlookProfile CurrentProfile
-            {
-                get { return new OutlookProfile("Test User", "/o=Test/cn=test", "", "test@example.com", false, false); }
-            }
-
-            public OutlookUIFactory UIFactory { get { return null; } }
-            public CultureInfo CurrentCulture { get; private set; }
-            public Version OutlookProductVersion { get { return new Version(16, 0); } }
-            public ExchangeConnectionMode ExchangeConnectionMode { get { return ExchangeConnectionMode.NoExchange; } }
-
-            public bool ShouldBeActivated(IOutlookContext context)
-            {
-                return true;
-            }
-
-            public T Resolve<T>()
-            {
-                return default(T);
-            }
-
-            public IParticipantResolver CreateParticipantResolver()
-            {
-                return null;
-            }
         }
     }
 }
