@@ -65,10 +65,11 @@ namespace QuabeLio
 				var user = Session.GetProperty<object>("CurrentUser");
 				var addressEntry = user.GetProperty<object>("AddressEntry");
 				var exchangeUser = addressEntry.InvokeMethod("GetExchangeUser");
+				var distinguishedName = addressEntry.GetProperty<string>("Address");
 				return new OutlookProfile(
 					user.GetProperty<string>("Name"),
-					addressEntry.GetProperty<string>("Address"),
-					addressEntry.GetProperty<string>("ID"),
+					distinguishedName,
+					Utils.ConvertLegacyExchangeDistinguishedNameToEntryID(distinguishedName),
 					exchangeUser.GetProperty<string>("PrimarySmtpAddress"),
 					addressEntry.GetProperty<string>("Type") == OutlookConstants.EXCHANGE_ADDRESSENTRY_TYPE,
 					ExchangeConnectionMode.IsNonCachedMode());
@@ -95,9 +96,13 @@ namespace QuabeLio
 			get { return (ExchangeConnectionMode)Session.GetProperty<int>("ExchangeConnectionMode"); }
 		}
 
+		/// <summary>
+		/// Hands out the add-in's Outlook-facing services: the resource synchronizer and the
+		/// participant resolver.
+		/// </summary>
 		public T Resolve<T>()
 		{
-			return (T)(object)new ExchangeResourceSynchronizer();
+			return typeof(T) == typeof(IParticipantResolver) ? (T)CreateParticipantResolver() : (T)(object)new ExchangeResourceSynchronizer();
 		}
 
 		public IParticipantResolver CreateParticipantResolver()

@@ -3,8 +3,7 @@ using System;
 namespace QuabeLio.Run
 {
 	/// <summary>
-	/// Allows one add-in per process; a second Run throws even after Stop, since instance is never
-	/// cleared.
+	/// Allows one add-in per process at a time; a second Run throws until Stop.
 	/// </summary>
 	public static class AddInRunner
 	{
@@ -37,6 +36,7 @@ namespace QuabeLio.Run
 			if (instance != null)
 			{
 				instance.ShutDown();
+				instance = null;
 			}
 		}
 		#endregion
