@@ -118,6 +118,9 @@ namespace OutlookStandIn
 
         #region Properties
 
+        /// <summary>olAppointment: what kind of Outlook item this is.</summary>
+        public int Class { get { return 26; } }
+
         public string Subject { get { return _data.Subject; } set { Update(d => Change(ref d.Subject, value ?? ""), "Subject"); } }
 
         public string Location { get { return _data.Location; } set { Update(d => Change(ref d.Location, value ?? ""), "Location"); } }

@@ -9,6 +9,8 @@ namespace Tallerel
         AppointmentScenarioCreated,
         OpenedAppointment,
         RecurrenceDescriptionCreated,
-        UnSupportedOutlookVersionAskedForUpdate
+        UnSupportedOutlookVersionAskedForUpdate,
+        OpeningBookingSiteFailed,
+        CalendarEventFailed
     }
 }
