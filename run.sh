@@ -18,8 +18,28 @@ print('%s passed, %s failed, %s skipped' % (a.get('passed'), a.get('failed'), a.
 PY
     exit $status
     ;;
+  start)
+    for project in QuabeLio.csproj stubs/Server/QuabeLio.Server.csproj stubs/Outlook/OutlookStandIn.csproj; do
+      dotnet build "$project" -c Release -nologo -v q
+    done
+    port="${PORT:-8085}"
+    # The server stand-in runs until its standard input closes.
+    sleep infinity | mono stubs/Server/bin/Release/net48/QuabeLio.Server.exe "$port" &
+    server=$!
+    trap 'kill "$server" 2>/dev/null' EXIT
+    dn="/o=Example/ou=First Administrative Group/cn=Recipients/cn"
+    # SiteUrl points the add-in at the server stand-in; the login page would store the password
+    # (Mono's WebBrowser shows no pages), so it is stored here when PASSWORD is given.
+    key='HKEY_CURRENT_USER\Software\Tallerel\QuabeLio'
+    csharp -e "Microsoft.Win32.Registry.SetValue(@\"$key\", \"SiteUrl\", \"${SITE_URL:-http://127.0.0.1:$port}\");
+      if (\"${PASSWORD:-}\" != \"\") Microsoft.Win32.Registry.SetValue(@\"$key\\Passwords\", \"$dn=ann.lee\", \"${PASSWORD:-}\");"
+    mono stubs/Outlook/bin/Release/net48/OutlookStandIn.exe --mailbox "${MAILBOX:-$HOME/.quabelio-mailbox.json}" \
+      --addin bin/Release/net48/QuabeLio.dll --user-dn "$dn=ann.lee" --user-name "Ann Lee" --user-smtp ann.lee@example.test \
+      --contact "Ben Ortiz=$dn=ben.ortiz" --contact "Room Alder=$dn=room.alder" --contact "Room Birch=$dn=room.birch" \
+      --contact "Room Cedar=$dn=room.cedar" --contact "Room Dogwood=$dn=room.dogwood"
+    ;;
   *)
-    echo "usage: ./run.sh [test]" >&2
+    echo "usage: ./run.sh [test|start]" >&2
     exit 2
     ;;
 esac
