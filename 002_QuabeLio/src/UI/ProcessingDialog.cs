@@ -91,7 +91,7 @@ namespace QuabeLio.UI
                 BeginInvoke(new MethodInvoker(() =>
                 {
                     _workDone = true;
-                    Close();
+                    DialogResult = DialogResult.OK;
                 }));
             }) { IsBackground = true, Name = "ProcessingDialog" }.Start();
         }
