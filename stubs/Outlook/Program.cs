@@ -21,6 +21,13 @@ namespace OutlookStandIn
             SetIfMissing(@"SOFTWARE\Microsoft\Internet Explorer", "svcVersion", "11.0.9600.0");
             SetIfMissing(@"SOFTWARE\Microsoft\Office\16.0\Outlook\InstallRoot", "Path", Path.GetDirectoryName(typeof(AddInHost).Assembly.Location));
             SetIfMissing(@"SOFTWARE\Microsoft\Office\16.0\Common\ProductVersion", "LastProduct", "16.0.4266.1001");
+            // Like Outlook, the add-in's own folder is where its references are found.
+            var folder = Path.GetDirectoryName(Path.GetFullPath(addInPath));
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                var path = Path.Combine(folder, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(path) ? Assembly.LoadFrom(path) : null;
+            };
             var type = Assembly.LoadFrom(addInPath).GetType("QuabeLio.ThisAddIn", true);
             var addIn = Activator.CreateInstance(type);
             var field = type.GetField("Application", BindingFlags.Instance | BindingFlags.NonPublic);

@@ -119,7 +119,7 @@ namespace OutlookStandIn
                     Fill(menu);
                     menu.DropDownOpening += (s, e) =>
                     {
-                        if (!_executing) _form.Run(popup.Owner.RaiseOnUpdate);
+                        if (!_executing && menu.OwnerItem == null) _form.Run(popup.Owner.RaiseOnUpdate);
                         Fill(menu);
                     };
                     menu.DropDownClosed += (s, e) =>

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 
 namespace QuabeLio.UI
 {
@@ -76,7 +78,8 @@ namespace QuabeLio.UI
 
     /// <summary>
     /// A popup menu on an inspector's command bar. Outlook updates its command bars just before a
-    /// popup opens, which is when the menu raises Loading, so its items can be filled then.
+    /// popup on them opens, which is when the menu raises Loading, and then its submenus, so the
+    /// whole menu can be filled then.
     /// </summary>
     public class CommandBarPopupMenu : IOutlookPopupMenu
     {
@@ -86,13 +89,25 @@ namespace QuabeLio.UI
         private readonly object _popup;
         private readonly object _commandBars;
         private readonly Action _update;
+        private readonly List<CommandBarPopupMenu> _subMenus = new List<CommandBarPopupMenu>();
 
         public CommandBarPopupMenu(object popup, object commandBars)
         {
             _popup = popup;
             _commandBars = commandBars;
-            _update = () => Loading?.Invoke(this, EventArgs.Empty);
+            _update = Load;
             _commandBars.AddEventHandler("OnUpdate", _update);
+        }
+
+        private CommandBarPopupMenu(object popup)
+        {
+            _popup = popup;
+        }
+
+        private void Load()
+        {
+            Loading?.Invoke(this, EventArgs.Empty);
+            _subMenus.ToList().ForEach(x => x.Load());
         }
 
         public event EventHandler Loading;
@@ -125,7 +140,9 @@ namespace QuabeLio.UI
         {
             var popup = Controls.InvokeMethod("Add", ControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
             popup.SetProperty("Caption", caption);
-            return new CommandBarPopupMenu(popup, _commandBars);
+            var subMenu = new CommandBarPopupMenu(popup);
+            _subMenus.Add(subMenu);
+            return subMenu;
         }
 
         public IOutlookPopupMenuItem AddMenuItem(string id, string caption)
@@ -138,6 +155,7 @@ namespace QuabeLio.UI
 
         public void Clear()
         {
+            _subMenus.Clear();
             for (var count = Controls.GetProperty<int>("Count"); count > 0; count--)
             {
                 Controls.InvokeMethod("Item", count).InvokeMethod("Delete");
@@ -146,7 +164,7 @@ namespace QuabeLio.UI
 
         public void Dispose()
         {
-            _commandBars.RemoveEventHandler("OnUpdate", _update);
+            if (_commandBars != null) _commandBars.RemoveEventHandler("OnUpdate", _update);
             _popup.InvokeMethod("Delete");
         }
 
