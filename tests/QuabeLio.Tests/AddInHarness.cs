@@ -33,17 +33,10 @@ namespace QuabeLio.Tests
 
         public AddInHarness(Action<JObject> changeSeed = null, string siteUrl = null, string password = "ann-pw")
         {
-            var port = FreePort();
-            var seed = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(BookingServer).Assembly.Location), "seed.json")));
-            if (changeSeed != null) changeSeed(seed);
-            var seedFile = Path.GetTempFileName();
-            File.WriteAllText(seedFile, seed.ToString());
-            _server = new BookingServer(port, seedFile);
-            _server.Start();
-
+            _server = StartServer(changeSeed);
             using (var key = Registry.CurrentUser.CreateSubKey(SettingsKey))
             {
-                key.SetValue("SiteUrl", siteUrl ?? "http://127.0.0.1:" + port);
+                if (siteUrl != null) key.SetValue("SiteUrl", siteUrl);
                 key.CreateSubKey("Passwords").SetValue(Dn + "ann.lee", password);
             }
             typeof(OutlookContextExtensions).GetField("_configuration", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -53,6 +46,23 @@ namespace QuabeLio.Tests
             Outlook = new OutlookApplication(null, Dn + "ann.lee", "Ann Lee", "ann.lee@example.test");
             Outlook.AddContact("Room Alder", Dn + "room.alder");
             AddIn = OutlookStandIn.AddInHost.Start(Outlook, typeof(ThisAddIn).Assembly.Location);
+        }
+
+        /// <summary>
+        /// Starts a booking server on its seed, changed by the caller, and points the add-in's
+        /// SiteUrl at it.
+        /// </summary>
+        public BookingServer StartServer(Action<JObject> changeSeed)
+        {
+            var port = FreePort();
+            var seed = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(BookingServer).Assembly.Location), "seed.json")));
+            if (changeSeed != null) changeSeed(seed);
+            var seedFile = Path.GetTempFileName();
+            File.WriteAllText(seedFile, seed.ToString());
+            var server = new BookingServer(port, seedFile);
+            server.Start();
+            Registry.SetValue(@"HKEY_CURRENT_USER\" + SettingsKey, "SiteUrl", "http://127.0.0.1:" + port);
+            return server;
         }
 
         public object Menu

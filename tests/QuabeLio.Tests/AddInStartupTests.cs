@@ -10,14 +10,15 @@ namespace QuabeLio.Tests
         [Fact]
         public void StartupShowsTheTallerelMenuAndShutdownIsLogged()
         {
+            var logged = File.Exists(Log.LogFileName) ? File.ReadAllText(Log.LogFileName).Length : 0;
             using (var harness = new AddInHarness())
             {
                 var menu = (OutlookStandIn.CommandBarPopup)harness.Menu;
                 Assert.Equal("Tallerel", menu.Caption);
                 Assert.Contains("About Tallerel Booking", harness.VisibleMenuItems);
-                AddInHarness.WaitFor(() => File.ReadAllText(Log.LogFileName).Contains("Core initialization"));
+                AddInHarness.WaitFor(() => File.ReadAllText(Log.LogFileName).Substring(logged).Contains("Core initialization"));
             }
-            Assert.Contains("was shut down because Outlook was closed", File.ReadAllLines(Log.LogFileName).Last());
+            Assert.Contains("QuabeLio was shut down because Outlook was closed.", File.ReadAllText(Log.LogFileName).Substring(logged));
         }
 
         [Theory]
