@@ -10,7 +10,8 @@ case "${1:-test}" in
     runner="$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)"
     results="$(mktemp)"
     status=0
-    xvfb-run -a mono "$runner" tests/QuabeLio.Tests/bin/Release/net48/QuabeLio.Tests.dll -noshadow -parallel none -xml "$results" || status=$?
+    # The tests keep the add-in's settings and log in a home of their own.
+    HOME="$(mktemp -d)" xvfb-run -a mono "$runner" tests/QuabeLio.Tests/bin/Release/net48/QuabeLio.Tests.dll -noshadow -parallel none -xml "$results" || status=$?
     python3 - "$results" <<'PY'
 import sys, xml.etree.ElementTree as ET
 a = ET.parse(sys.argv[1]).getroot().find('assembly')
