@@ -58,7 +58,7 @@ namespace QuabeLio.Tests
         [Fact]
         public void FormsLoginStoresThePasswordPostedByTheLoginPageForTheSessionToLogInWith()
         {
-            using (new OutlookContext(new TestAddIn()))
+            using (new OutlookContext(new FrameworkTests.TestAddIn()))
             {
                 var scenario = BrowserScenarioFactory.FormsLoginScenario(_session);
                 var browser = Attach(scenario);
@@ -357,34 +357,6 @@ namespace QuabeLio.Tests
             {
                 string password;
                 return _passwords.TryGetValue(distinguishedName, out password) ? password : null;
-            }
-        }
-
-        private class TestAddIn : IOutlookAddIn
-        {
-            public OutlookProfile CurrentProfile
-            {
-                get { return new OutlookProfile("Ann Lee", AnnDistinguishedName, "", "ann.lee@example.test", true, false); }
-            }
-
-            public OutlookUIFactory UIFactory { get { return null; } }
-            public CultureInfo CurrentCulture { get { return CultureInfo.GetCultureInfo("en-US"); } }
-            public Version OutlookProductVersion { get { return new Version(16, 0); } }
-            public ExchangeConnectionMode ExchangeConnectionMode { get { return ExchangeConnectionMode.NoExchange; } }
-
-            public bool ShouldBeActivated(IOutlookContext context)
-            {
-                return true;
-            }
-
-            public T Resolve<T>()
-            {
-                return default(T);
-            }
-
-            public IParticipantResolver CreateParticipantResolver()
-            {
-                return null;
             }
         }
     }

@@ -51,7 +51,7 @@ namespace QuabeLio.Tests
         {
             public OutlookProfile CurrentProfile
             {
-                get { return new OutlookProfile("Test User", "/o=Test/cn=test", "", "test@example.com", false, false); }
+                get { return new OutlookProfile("Ann Lee", AddInHarness.Dn + "ann.lee", "", "ann.lee@example.test", true, false); }
             }
 
             public OutlookUIFactory UIFactory { get { return null; } }
