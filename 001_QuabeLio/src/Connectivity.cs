@@ -50,11 +50,7 @@ namespace QuabeLio
                     if (_isConnected != value)
                     {
                         _isConnected = value;
-                        var evt = ConnectivityChanged;
-                        if (evt != null)
-                        {
-                            evt(this, EventArgs.Empty);
-                        }
+                        OnConnectivityChanged();
                     }
                 }
             }

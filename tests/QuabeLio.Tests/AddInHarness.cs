@@ -16,8 +16,9 @@ namespace QuabeLio.Tests
 {
     /// <summary>
     /// Starts the add-in as Outlook does, on the Outlook stand-in, against the booking server
-    /// stand-in run in-process on its seed (changed by the test where it asks), and closes every
-    /// message box the add-in shows, keeping its text.
+    /// stand-in run in-process on its seed (changed by the test where it asks), from settings that
+    /// hold nothing but SiteUrl and Ann Lee's password, and closes every message box the add-in
+    /// shows, keeping its text. The calendar starts empty or from a mailbox file.
     /// </summary>
     internal sealed class AddInHarness : IDisposable
     {
@@ -27,20 +28,22 @@ namespace QuabeLio.Tests
         public readonly List<string> Messages = new List<string>();
         public readonly OutlookApplication Outlook;
         public readonly object AddIn;
-        private readonly BookingServer _server;
+        public readonly BookingServer Server;
         private readonly Thread _messageBoxCloser;
         private volatile bool _disposed;
 
-        public AddInHarness(Action<JObject> changeSeed = null, string siteUrl = null, string password = "ann-pw")
+        public AddInHarness(Action<JObject> changeSeed = null, string siteUrl = null, string password = "ann-pw",
+            bool startServer = true, string mailbox = null)
         {
             var port = FreePort();
             var seed = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(BookingServer).Assembly.Location), "seed.json")));
             if (changeSeed != null) changeSeed(seed);
             var seedFile = Path.GetTempFileName();
             File.WriteAllText(seedFile, seed.ToString());
-            _server = new BookingServer(port, seedFile);
-            _server.Start();
+            Server = new BookingServer(port, seedFile);
+            if (startServer) Server.Start();
 
+            Registry.CurrentUser.DeleteSubKeyTree(SettingsKey, false);
             using (var key = Registry.CurrentUser.CreateSubKey(SettingsKey))
             {
                 key.SetValue("SiteUrl", siteUrl ?? "http://127.0.0.1:" + port);
@@ -50,7 +53,7 @@ namespace QuabeLio.Tests
 
             _messageBoxCloser = new Thread(CloseMessageBoxes) { IsBackground = true };
             _messageBoxCloser.Start();
-            Outlook = new OutlookApplication(null, Dn + "ann.lee", "Ann Lee", "ann.lee@example.test");
+            Outlook = new OutlookApplication(mailbox, Dn + "ann.lee", "Ann Lee", "ann.lee@example.test");
             Outlook.AddContact("Room Alder", Dn + "room.alder");
             AddIn = OutlookStandIn.AddInHost.Start(Outlook, typeof(ThisAddIn).Assembly.Location);
         }
@@ -85,7 +88,7 @@ namespace QuabeLio.Tests
         public void Dispose()
         {
             OutlookStandIn.AddInHost.Stop(AddIn);
-            _server.Dispose();
+            Server.Dispose();
             _disposed = true;
         }
 

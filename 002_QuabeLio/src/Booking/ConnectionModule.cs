@@ -18,6 +18,7 @@ namespace QuabeLio.Booking
 	/// the connection: connect, log in, create an account, settings, synchronize the calendar,
 	/// open the booking site, about, and the server's important message.
 	/// </summary>
+	[InitializationOrder(InitializationOrderAttribute.LOW_PRIORITY)]
 	public class ConnectionModule : TallerelAddInModule<ThisAddIn>
 	{
 		private readonly ITallerelHttpSession _session;
@@ -62,7 +63,7 @@ namespace QuabeLio.Booking
 		/// <summary>
 		/// Shows what the connection allows: nothing but Connect before a handshake, and once
 		/// connected the items that fit the server's authentication mode, the login state and the
-		/// server's settings.
+		/// server's settings; nothing but About when the server disables this module.
 		/// </summary>
 		private void UpdateMenu()
 		{
@@ -76,14 +77,15 @@ namespace QuabeLio.Booking
 			Menu.ConnectItem.Visible = !connected;
 
 			var token = Connectivity.Token;
-			var active = connected && !token.GetAddInSuspension().IsSuspended;
+			var shown = connected && !token.IsModuleDisabled(this);
+			var active = shown && !token.GetAddInSuspension().IsSuspended;
 			var loggedIn = active && Connectivity.IsAuthenticated;
-			Menu.ImportantMessageMenuItem.Visible = connected && !string.IsNullOrEmpty(token.Message);
+			Menu.ImportantMessageMenuItem.Visible = shown && !string.IsNullOrEmpty(token.Message);
 			Menu.LoginMenuItem.Visible = active && !loggedIn && token.AuthenticationMode != AuthenticationMode.Windows;
 			Menu.CreateAccountMenuItem.Visible = active && !loggedIn;
 			Menu.SettingsMenuItem.Visible = loggedIn;
 			Menu.SynchronizeMenuItem.Visible = loggedIn;
-			Menu.WebMenuItem.Visible = connected && Context.GetServerDefinedConfiguration().ShowOpenInWebMenuItem;
+			Menu.WebMenuItem.Visible = shown && Context.GetServerDefinedConfiguration().ShowOpenInWebMenuItem;
 		}
 
 		private void ShowConnectItem(Tallerel.Localization.Localizable caption, bool enabled)
