@@ -10,7 +10,11 @@ case "${1:-test}" in
     runner="$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)"
     results="$(mktemp)"
     status=0
-    xvfb-run -a mono "$runner" tests/QuabeLio.Tests/bin/Release/net48/QuabeLio.Tests.dll -noshadow -parallel none -xml "$results" || status=$?
+    # A home of their own keeps the tests' settings (Mono's registry), logs and id map apart
+    # from the user's and from any other run.
+    home="$(mktemp -d)"
+    HOME="$home" xvfb-run -a mono "$runner" tests/QuabeLio.Tests/bin/Release/net48/QuabeLio.Tests.dll -noshadow -parallel none -xml "$results" || status=$?
+    rm -rf "$home"
     python3 - "$results" <<'PY'
 import sys, xml.etree.ElementTree as ET
 a = ET.parse(sys.argv[1]).getroot().find('assembly')

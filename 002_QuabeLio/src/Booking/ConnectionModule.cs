@@ -16,7 +16,8 @@ namespace QuabeLio.Booking
 	/// <summary>
 	/// Connects to the booking server in the background and keeps the Tallerel menu in step with
 	/// the connection: connect, log in, create an account, settings, synchronize the calendar,
-	/// open the booking site, about, and the server's important message.
+	/// open the booking site, about, and the server's important message. It is initialized last,
+	/// so every module is ready when the token arrives and can be disabled by it.
 	/// </summary>
 	[InitializationOrder(InitializationOrderAttribute.LOW_PRIORITY)]
 	public class ConnectionModule : TallerelAddInModule<ThisAddIn>
