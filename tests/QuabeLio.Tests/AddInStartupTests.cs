@@ -17,6 +17,7 @@ namespace QuabeLio.Tests
                 Assert.Equal("Tallerel", menu.Caption);
                 Assert.Contains("About Tallerel Booking", harness.VisibleMenuItems);
                 AddInHarness.WaitFor(() => File.ReadAllText(Log.LogFileName).Substring(logged).Contains("Core initialization"));
+                AddInHarness.WaitFor(() => harness.VisibleMenuItems.Contains("Synchronize"));
             }
             Assert.Contains("QuabeLio was shut down because Outlook was closed.", File.ReadAllText(Log.LogFileName).Substring(logged));
         }

@@ -23,13 +23,18 @@ namespace QuabeLio.Tests
             zip.AddFile(new FileInfo(newFile));
             zip.Save(update);
 
-            using (var harness = new AddInHarness(seed => seed["Settings"]["Handshake"]["Settings"]["CheckOnlyForAddInUpdatesOnce"] = false))
+            using (var harness = new AddInHarness(seed =>
+            {
+                seed["Settings"]["Handshake"]["DisabledModules"] = new JArray();
+                seed["Settings"]["Handshake"]["Settings"]["CheckOnlyForAddInUpdatesOnce"] = false;
+            }))
             {
                 AddInHarness.WaitFor(() => harness.Messages.Contains("No new version is available."));
                 OutlookContext.Current.AddInInfo.AddInProgramFolder = folder;
 
                 using (var server = harness.StartServer(seed =>
                 {
+                    seed["Settings"]["Handshake"]["DisabledModules"] = new JArray();
                     seed["Settings"]["UpdateFile"] = update;
                     seed["Settings"]["UpdateVersion"] = "1.0.0.0";
                 }))
