@@ -46,7 +46,7 @@ namespace QuabeLio.Tests
                 Item(harness, Message).Execute();
 
                 AddInHarness.WaitFor(() => harness.Messages.Count == 2);
-                var version = typeof(ThisAddIn).Assembly.GetName().Version;
+                var version = OutlookContext.Current.AddInInfo.ProductVersion;
                 Assert.Equal(string.Format("About Tallerel Booking\n\nVersion {0}\n\nFor help, contact your help desk.\nsupport@helpdesk.example", version),
                     harness.Messages[0].Replace(Environment.NewLine, "\n"));
                 Assert.Equal("Booking server stand-in: demo data only.", harness.Messages[1]);

@@ -36,7 +36,7 @@ namespace QuabeLio.Tests
                 {
                     seed["Settings"]["Handshake"]["DisabledModules"] = new JArray();
                     seed["Settings"]["UpdateFile"] = update;
-                    seed["Settings"]["UpdateVersion"] = "1.0.0.0";
+                    seed["Settings"]["UpdateVersion"] = "1.1.0.0";
                 }))
                 {
                     ServiceConnectivity.Instance.Connect();
@@ -45,7 +45,7 @@ namespace QuabeLio.Tests
             }
 
             Assert.Equal("new", File.ReadAllText(Path.Combine(folder, "QuabeLio.dll.config")));
-            Assert.True(File.Exists(Path.Combine(folder, "QuabeLio-0.0.0.0.bak")));
+            Assert.True(File.Exists(Path.Combine(folder, "QuabeLio-1.0.0.0.bak")));
             Assert.Equal(2, Directory.GetFiles(folder).Length);
         }
     }
