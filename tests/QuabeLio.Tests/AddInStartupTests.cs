@@ -16,6 +16,9 @@ namespace QuabeLio.Tests
                 Assert.Equal("Tallerel", menu.Caption);
                 Assert.Contains("About Tallerel Booking", harness.VisibleMenuItems);
                 AddInHarness.WaitFor(() => File.ReadAllText(Log.LogFileName).Contains("Core initialization"));
+                // The connection runs on its own thread, logging and calling the server until the
+                // menu shows the user logged in; shutting down before would log after the shutdown.
+                AddInHarness.WaitFor(() => harness.VisibleMenuItems.Contains("Synchronize"));
             }
             Assert.Contains("was shut down because Outlook was closed", File.ReadAllLines(Log.LogFileName).Last());
         }

@@ -6,6 +6,7 @@ using QuabeLio.Calendar;
 using QuabeLio.Descriptors;
 using QuabeLio.Mapi;
 using QuabeLio.Modules;
+using QuabeLio.Services;
 using TinyIoC;
 
 namespace QuabeLio.Booking
@@ -24,11 +25,15 @@ namespace QuabeLio.Booking
 		private Action<object> _itemAdd, _itemChange;
 		private Action _itemRemove;
 
-		public CalendarModule(AppointmentDescriptorCache descriptorCache, TallerelCalendarEventQueue queue)
+		/// <summary>
+		/// The queue is made here, on this start's cache, service and context, and registered for
+		/// the appointment module; one taken from the container would be a previous start's.
+		/// </summary>
+		public CalendarModule(AppointmentDescriptorCache descriptorCache, ISynchronizationService synchronizationService, IOutlookContext context)
 		{
 			_descriptorCache = descriptorCache;
-			_queue = queue;
-			TinyIoCContainer.Current.Register(queue);
+			_queue = new TallerelCalendarEventQueue(descriptorCache, synchronizationService, context);
+			TinyIoCContainer.Current.Register(_queue);
 		}
 
 		public override InitializationResult Initialize()
@@ -61,29 +66,30 @@ namespace QuabeLio.Booking
 		/// </summary>
 		private void ItemAdded(object item)
 		{
-			if (Context.GetServerDefinedConfiguration().SuppressItemAddEvent) return;
-
+			var open = FindOpenAppointment(item);
 			CalendarEvent calendarEvent = CreateEvent(item, EventType.ItemAdded);
 			var descriptor = calendarEvent.AppointmentDescriptor;
 			var original = _known.Values.FirstOrDefault(x => x.Subject == descriptor.Subject && x.Period == descriptor.Period);
+			// Known even when the add is suppressed, so that its removal is still sent.
+			Remember(descriptor);
+			if (Context.GetServerDefinedConfiguration().SuppressItemAddEvent) return;
+
 			if (original != null)
 			{
 				calendarEvent = new CopyCalendarEvent { AppointmentDescriptor = descriptor, Original = original, Originator = calendarEvent.Originator };
 			}
-			Remember(descriptor);
 			_queue.Enqueue(calendarEvent);
 
-			var open = FindOpenAppointment(descriptor.Id);
 			if (open != null) open.OnAddedToCalendar();
 		}
 
 		private void ItemChanged(object item)
 		{
+			var open = FindOpenAppointment(item);
 			var calendarEvent = CreateEvent(item, EventType.ItemChanged);
 			Remember(calendarEvent.AppointmentDescriptor);
 			_queue.Enqueue(calendarEvent);
 
-			var open = FindOpenAppointment(calendarEvent.AppointmentDescriptor.Id);
 			if (open != null) open.OnChangedInCalendar();
 		}
 
@@ -140,9 +146,17 @@ namespace QuabeLio.Booking
 			_known[descriptor.Id.EntryId] = descriptor;
 		}
 
-		private OutlookAppointmentItem FindOpenAppointment(AppointmentId id)
+		/// <summary>
+		/// The open wrapper of a new item took its ApplicationGuid before the item had ids, so it is
+		/// found by the global id, and its guid is kept for the item: the events then carry it, and
+		/// the queue knows the item is open.
+		/// </summary>
+		private OutlookAppointmentItem FindOpenAppointment(object item)
 		{
-			return Context.FindOpenAppointment(x => x.ApplicationGuid == id.ApplicationGuid);
+			var globalId = item.GetProperty<string>("GlobalAppointmentID");
+			var open = Context.FindOpenAppointment(x => x.GlobalAppointmentID == globalId);
+			if (open != null) OutlookAppointmentIdManager.Store(open, open.ApplicationGuid);
+			return open;
 		}
 
 		private void Handle(Action action)
