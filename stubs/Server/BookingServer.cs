@@ -75,7 +75,17 @@ namespace QuabeLio.Server
                     // Stop() ends a waiting GetContext with an exception.
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    try
+                    {
+                        Handle(context);
+                    }
+                    catch (Exception) when (!_listener.IsListening)
+                    {
+                        // The server stopped while it was answering.
+                    }
+                });
             }
         }
 
