@@ -580,6 +580,8 @@ namespace OutlookStandIn
         public DateTime Start, End;
         public bool AllDayEvent, Sent;
         public int BusyStatus = 2, Sensitivity, ReminderMinutesBeforeStart = 15, MeetingStatus, Sequence;
+        /// <summary>PR_ACCESS: all rights (0x3F), or fewer for an item of a calendar shared read-only (2).</summary>
+        public int Access = 0x3F;
         public List<Recipient> Recipients = new List<Recipient>();
         public RecurrencePattern Pattern;
         public List<ExceptionData> Exceptions = new List<ExceptionData>();
@@ -761,7 +763,7 @@ namespace OutlookStandIn
         private static readonly Dictionary<string, Func<AppointmentItem, object>> Computed =
             new Dictionary<string, Func<AppointmentItem, object>>(StringComparer.OrdinalIgnoreCase)
             {
-                { Tag + "0FF40003", i => 0x3F },                                                            // PR_ACCESS
+                { Tag + "0FF40003", i => i.Data.Access },                                                   // PR_ACCESS
                 { Tag + "0FFF0102", i => i.EntryID == "" ? null : Application.FromHex(i.EntryID) },           // PR_ENTRYID
                 { Tag + "0FFB0102", i => i.App.Calendar.StoreEntryId.ToArray() },                            // PR_STORE_ENTRYID
                 { Tag + "34140102", i => Application.FromHex("5494A1C0297F101BA58708002B2A2517") },         // PR_MDB_PROVIDER

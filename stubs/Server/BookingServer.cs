@@ -75,7 +75,17 @@ namespace QuabeLio.Server
                     // Stop() ends a waiting GetContext with an exception.
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    try
+                    {
+                        Handle(context);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // Dispose closed the listener while this request was answered.
+                    }
+                });
             }
         }
 

@@ -16,8 +16,8 @@ namespace QuabeLio.Tests
 {
     /// <summary>
     /// Starts the add-in as Outlook does, on the Outlook stand-in, against the booking server
-    /// stand-in run in-process on its seed (changed by the test where it asks), and closes every
-    /// message box the add-in shows, keeping its text.
+    /// stand-in run in-process on its seed (changed by the test where it asks), with the mailbox
+    /// file the test gives, if any, and closes every message box the add-in shows, keeping its text.
     /// </summary>
     internal sealed class AddInHarness : IDisposable
     {
@@ -31,7 +31,7 @@ namespace QuabeLio.Tests
         private readonly Thread _messageBoxCloser;
         private volatile bool _disposed;
 
-        public AddInHarness(Action<JObject> changeSeed = null, string siteUrl = null, string password = "ann-pw")
+        public AddInHarness(Action<JObject> changeSeed = null, string siteUrl = null, string password = "ann-pw", string mailbox = null)
         {
             var port = FreePort();
             var seed = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(BookingServer).Assembly.Location), "seed.json")));
@@ -50,7 +50,7 @@ namespace QuabeLio.Tests
 
             _messageBoxCloser = new Thread(CloseMessageBoxes) { IsBackground = true };
             _messageBoxCloser.Start();
-            Outlook = new OutlookApplication(null, Dn + "ann.lee", "Ann Lee", "ann.lee@example.test");
+            Outlook = new OutlookApplication(mailbox, Dn + "ann.lee", "Ann Lee", "ann.lee@example.test");
             Outlook.AddContact("Room Alder", Dn + "room.alder");
             AddIn = OutlookStandIn.AddInHost.Start(Outlook, typeof(ThisAddIn).Assembly.Location);
         }

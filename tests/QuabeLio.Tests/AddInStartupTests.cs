@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Tallerel;
@@ -17,7 +18,9 @@ namespace QuabeLio.Tests
                 Assert.Contains("About Tallerel Booking", harness.VisibleMenuItems);
                 AddInHarness.WaitFor(() => File.ReadAllText(Log.LogFileName).Contains("Core initialization"));
             }
-            Assert.Contains("was shut down because Outlook was closed", File.ReadAllLines(Log.LogFileName).Last());
+            // The environment info is logged on the thread pool and may come after the shutdown.
+            var lines = File.ReadAllLines(Log.LogFileName);
+            Assert.Contains(lines.Skip(Array.FindLastIndex(lines, x => x.Contains("Core initialization"))), x => x.Contains("was shut down because Outlook was closed"));
         }
 
         [Theory]

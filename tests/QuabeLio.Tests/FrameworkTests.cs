@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using QuabeLio.Descriptors;
 using Xunit;
@@ -45,6 +46,23 @@ namespace QuabeLio.Tests
             var moved = new DateTimeRangeWithZone(new DateTime(2026, 3, 30, 14, 0, 0), new DateTime(2026, 3, 30, 15, 0, 0), amsterdam);
             recurrence.Exceptions = new[] { new AppointmentOccurrenceDescriptor { OriginalStartTime = DateTimeWithZone.FromUtc(new DateTime(2026, 3, 30, 8, 0, 0), TimeZoneInfo.Utc), Period = moved } };
             Assert.Same(moved, recurrence.GetPeriod(afterChange, definition));
+        }
+
+        [Fact]
+        public void ParticipantsEqualByEitherAddressCountOnceInHashedSets()
+        {
+            var ben = new ParticipantDescriptor { SmtpAddress = "ben.ortiz@example.test", ExchangeAddress = "/o=Example/cn=ben.ortiz" };
+            var sameBen = new[]
+            {
+                new ParticipantDescriptor { SmtpAddress = "Ben.Ortiz@Example.test", ExchangeAddress = "/o=Example/cn=ben.ortiz" },
+                new ParticipantDescriptor { SmtpAddress = "ben.ortiz@example.test" },
+                new ParticipantDescriptor { ExchangeAddress = "/O=EXAMPLE/CN=BEN.ORTIZ" }
+            };
+            foreach (var other in sameBen)
+            {
+                Assert.True(ParticipantEmailAddressEqualityComparer.Instance.Equals(ben, other));
+                Assert.Single(new[] { ben, other }.Distinct(ParticipantEmailAddressEqualityComparer.Instance));
+            }
         }
 
         internal class TestAddIn : IOutlookAddIn

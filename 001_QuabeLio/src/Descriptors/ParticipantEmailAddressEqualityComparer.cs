@@ -31,13 +31,12 @@ namespace QuabeLio.Descriptors
         }
 
         /// <summary>
-        /// Combines both addresses, so two participants matched by only one address can hash
-        /// differently and may be missed in hashed collections.
+        /// One hash for all, as two participants can match on either address, in any case; hashed
+        /// collections then compare with Equals.
         /// </summary>
         public int GetHashCode(ParticipantDescriptor obj)
         {
-            return ((obj.ExchangeAddress ?? "").GetHashCode() ^
-                    (obj.SmtpAddress ?? "").GetHashCode());
+            return 0;
         }
     }
 }

@@ -275,7 +275,7 @@ namespace QuabeLio.Booking
         }
 
         /// <summary>
-        /// When recurrence is removed the item is treated as a single occurrence. Otherwise it
+        /// When recurrence is removed the item is treated as not recurring. Otherwise it
         /// becomes a series, flagged as infinite or as newly created. A recurrence change can also
         /// move the item's period, so the period is compared after the recurrence transition.
         /// </summary>
@@ -283,7 +283,7 @@ namespace QuabeLio.Booking
         {
             var recurrenceInfo = new RecurrenceInfo
                                  {
-                                     State = RecurrenceState.ApptOccurrence
+                                     State = RecurrenceState.ApptNotRecurring
                                  };
 
             if (e.ChangeState != RecurrenceChangeState.Deleted)

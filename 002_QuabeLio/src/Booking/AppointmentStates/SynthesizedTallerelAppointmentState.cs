@@ -74,8 +74,8 @@ namespace QuabeLio.Booking.AppointmentStates
 
         protected override AppointmentStateTransition Rescheduled(DateTimeRangeWithZone newAppointmentPeriod)
         {
-            // Rebuilt so the bookings carry the new period. Recurrence info is dropped here.
-            return TransitionTo(new SynthesizedTallerelAppointmentState(Snapshot.WithPeriod(newAppointmentPeriod), _context));
+            // Rebuilt so the bookings carry the new period; the recurrence info is kept.
+            return TransitionTo(new SynthesizedTallerelAppointmentState(Snapshot.WithPeriod(newAppointmentPeriod), _context, RecurrenceInfo));
         }
 
         protected override AppointmentStateTransition RecurrenceChanged(RecurrenceInfo info)
@@ -89,7 +89,7 @@ namespace QuabeLio.Booking.AppointmentStates
 
         protected override AppointmentStateTransition Saved(MeetingDescription updatedDescription)
         {
-            return TransitionTo(new SynthesizedTallerelAppointmentState(Snapshot.AsSaved(), _context));
+            return TransitionTo(new SynthesizedTallerelAppointmentState(Snapshot.AsSaved(), _context, RecurrenceInfo));
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace QuabeLio.Booking.AppointmentStates
             var snapshot = Snapshot.WithParticipants(participants);
             if (snapshot.GetExchangeResourceParticipants().Any())
             {
-                return TransitionTo(new SynthesizedTallerelAppointmentState(snapshot, context));
+                return TransitionTo(new SynthesizedTallerelAppointmentState(snapshot, context, RecurrenceInfo));
             }
 
             // Built from the old snapshot, so the participant change is not carried into the new

@@ -1,0 +1,353 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using OutlookStandIn;
+using QuabeLio.Descriptors;
+using QuabeLio.Net;
+using QuabeLio.UI;
+using Tallerel;
+using Xunit;
+using Form = System.Windows.Forms.Form;
+
+namespace QuabeLio.Tests
+{
+    /// <summary>
+    /// The booking toolbar of appointment inspectors, as a user works with it on the Outlook
+    /// stand-in against the booking server stand-in.
+    /// </summary>
+    public class AppointmentModuleTests
+    {
+        private const string Meeting101 = "040000008200E00074C5B7101A82E00800000000C0FFEE0000000000000000000000000010000000A1B2C3D4E5F60718293A4B5C6D7E8F90";
+
+        // The seed's meeting 101 (10:00 to 11:00, Room Alder and the projector) is moved to this day.
+        private static readonly DateTime Day = DateTime.SpecifyKind(DateTime.Today.AddDays(2), DateTimeKind.Unspecified);
+
+        [Fact]
+        public void NewAppointmentWaitsThenOffersAddBookingsAndMenusOfTheResourcesWithTheirAvailability()
+        {
+            using (var harness = new AddInHarness(MoveMeeting101))
+            {
+                var item = New(harness, Day.AddHours(10.5));
+                item.Display();
+                Assert.Equal("Please wait...", Control(item, 1).Caption);
+                WaitFor(item, "Add Bookings");
+
+                Assert.Equal(new[] { "North/Headquarters/Meeting rooms/Room Alder (8) (taken)", "North/Headquarters/Meeting rooms/Room Birch (4)",
+                    "South/Harbour Office/Meeting rooms/Room Cedar (12)", "South/Harbour Office/Meeting rooms/Room Dogwood (6)" }, Open(item, 4));
+                Assert.Equal(new[] { "North/Headquarters/Equipment/Projector (taken)", "South/Harbour Office/Catering/Coffee service" }, Open(item, 5));
+            }
+        }
+
+        [Fact]
+        public void BookingARoomFromTheMenuOpensTheNewBookingPageWithThatRoom()
+        {
+            using (var harness = new AddInHarness())
+            {
+                var item = New(harness, Day.AddHours(9));
+                item.Display();
+                WaitFor(item, "Add Bookings");
+                Open(item, 4);
+
+                var birch = Leaves((CommandBarPopup)Control(item, 4), "").Single(x => x.Key == "North/Headquarters/Meeting rooms/Room Birch (4)").Value;
+                var workflow = JObject.Parse(Encoding.UTF8.GetString(InBrowserDialog(birch.Execute).PostData.GetBytes()));
+                Assert.Equal("12", (string)workflow["BookedRooms"]);
+                Assert.Equal("1", (string)workflow["LocationId"]);
+                // Closed without booking: the appointment can still be booked.
+                WaitFor(item, "Add Bookings");
+            }
+        }
+
+        [Fact]
+        public void BookedMeetingShowsEditBookingsAndTheLocationTagAndSavedChangesReachTheServer()
+        {
+            using (var harness = new AddInHarness(MoveMeeting101, mailbox: Mailbox(Meeting101Item())))
+            {
+                var item = Find(harness, "Quarterly review");
+                item.Display();
+                WaitFor(item, "Edit Bookings");
+                Assert.Equal(Bookings("10:00 - 11:00"), Control(item, 2).TooltipText);
+                AddInHarness.WaitFor(() => item.Location == "[Headquarters]");
+
+                item.Subject = "Annual review";
+                item.Save();
+                AddInHarness.WaitFor(() => ServerMeeting().Subject == "Annual review");
+
+                item.Start = Day.AddHours(11);
+                // The add-in takes a move as done once Outlook's property changes stop (100 ms).
+                Thread.Sleep(300);
+                item.Save();
+                AddInHarness.WaitFor(() => ServerMeeting().MeetingPeriod.Start == Day.AddHours(11));
+                AddInHarness.WaitFor(() => Control(item, 2).TooltipText == Bookings("11:00 - 12:00"));
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DeletingTheBookedMeetingOrCancellingAndSendingItDeletesItOnTheServer(bool cancelAndSend)
+        {
+            using (var harness = new AddInHarness(MoveMeeting101, mailbox: Mailbox(Meeting101Item())))
+            {
+                var item = Find(harness, "Quarterly review");
+                item.Display();
+                WaitFor(item, "Edit Bookings");
+
+                if (cancelAndSend)
+                {
+                    item.MeetingStatus = 5;
+                    item.Send();
+                }
+                else
+                {
+                    item.Delete();
+                }
+                var session = IoC.Resolve<ITallerelHttpSession>();
+                AddInHarness.WaitFor(() => session.GetMeetingIdByOutlookAppointmentId(new AppointmentId { GlobalAppointmentId = Meeting101 }) == -1);
+            }
+        }
+
+        [Fact]
+        public void PastReadOnlyInvitedAndEndlessAppointmentsShowWhyOnTheMessageButton()
+        {
+            var readOnly = Item("Read only", Day.AddHours(9));
+            readOnly["Access"] = 2;
+            var invitation = Item("Invitation", Day.AddHours(9));
+            invitation["MeetingStatus"] = 3;
+            using (var harness = new AddInHarness(mailbox: Mailbox(readOnly, invitation)))
+            {
+                var endless = New(harness, Day.AddHours(9));
+                endless.Display();
+                WaitFor(endless, "Add Bookings");
+                endless.GetRecurrencePattern();
+
+                var reasons = new Dictionary<AppointmentItem, string>
+                {
+                    { New(harness, DateTime.Now.AddDays(-1)), "Bookings cannot be made for appointments in the past." },
+                    { Find(harness, "Read only"), "You do not have permission to modify this appointment in Outlook." },
+                    { Find(harness, "Invitation"), "This appointment is a meeting invitation. Only the organizer can book resources for it." },
+                    { endless, "Recurrences without an end date are not supported." }
+                };
+                foreach (var reason in reasons)
+                {
+                    reason.Key.Display();
+                    WaitFor(reason.Key, "Important Message", reason.Value);
+                    ((CommandBarButton)Control(reason.Key, 3)).Execute();
+                    Assert.Equal(reason.Value, harness.Messages.Last());
+                }
+            }
+        }
+
+        [Fact]
+        public void UserNotLoggedInSeesLoginAndCanBookOnceLoggedInFromIt()
+        {
+            using (var harness = new AddInHarness(password: "wrong"))
+            {
+                var item = New(harness, Day.AddHours(9));
+                item.Display();
+                WaitFor(item, "Log In", "You are not logged in to Tallerel Booking.");
+
+                // The login page stores the password the user types.
+                InBrowserDialog(((CommandBarButton)Control(item, 3)).Execute,
+                    () => Registry.CurrentUser.OpenSubKey(@"Software\Tallerel\QuabeLio\Passwords", true).SetValue(AddInHarness.Dn + "ann.lee", "ann-pw"));
+                WaitFor(item, "Add Bookings");
+            }
+        }
+
+        [Fact]
+        public void InvitingAResourceMailboxShowsItsBookingAndWhenItIsTaken()
+        {
+            using (var harness = new AddInHarness(MoveMeeting101))
+            {
+                var item = New(harness, Day.AddHours(9));
+                item.Display();
+                WaitFor(item, "Add Bookings");
+
+                item.Recipients.Add("room.alder@example.test").Resolve();
+                WaitFor(item, "Edit Bookings", "Room Alder" + Environment.NewLine + "(" + Day.AddHours(9).ToString("g") + " - " + Day.AddHours(9.5).ToString("t") + ") ");
+                item.Start = Day.AddHours(10.5);
+                WaitFor(item, "Important Message", "The invited resource Room Alder is unavailable at this time.");
+            }
+        }
+
+        [Fact]
+        public void NewAppointmentKeepsItsApplicationIdOnceSavedAndReopened()
+        {
+            using (var harness = new AddInHarness())
+            {
+                var item = New(harness, Day.AddHours(9));
+                item.Display();
+                WaitFor(item, "Add Bookings");
+                var id = OutlookContext.Current.FindOpenAppointment(x => x.Item == item).ApplicationGuid;
+
+                item.Close(0);
+                item.Display();
+                WaitFor(item, "Add Bookings");
+                Assert.Equal(id, OutlookContext.Current.FindOpenAppointment(x => x.Item == item).ApplicationGuid);
+            }
+        }
+
+        [Fact]
+        public void RemovingTheRecurrenceOfASavedSeriesAllowsBookingIt()
+        {
+            using (var harness = new AddInHarness())
+            {
+                var item = New(harness, Day.AddHours(9));
+                item.GetRecurrencePattern().Occurrences = 3;
+                item.Save();
+                item.Display();
+                WaitFor(item, "Important Message", "Bookings cannot be added to an existing recurring appointment.");
+
+                item.ClearRecurrencePattern();
+                WaitFor(item, "Add Bookings");
+            }
+        }
+
+        [Fact]
+        public void NewSeriesWithAResourceMailboxStillAsksToBeSavedAfterAMove()
+        {
+            using (var harness = new AddInHarness())
+            {
+                var item = New(harness, Day.AddHours(9));
+                item.Display();
+                WaitFor(item, "Add Bookings");
+                item.GetRecurrencePattern().Occurrences = 3;
+                item.Recipients.Add("room.alder@example.test").Resolve();
+                const string saveFirst = "Save the appointment to create the recurrence in Tallerel Booking.";
+                WaitFor(item, "Important Message", saveFirst);
+
+                item.Start = Day.AddHours(13);
+                Thread.Sleep(1000);
+                Assert.Equal(saveFirst, Control(item, 3).Visible ? Control(item, 3).TooltipText : "");
+            }
+        }
+
+        private static AppointmentItem New(AddInHarness harness, DateTime start)
+        {
+            var item = harness.Outlook.CreateItem(1);
+            item.Start = start;
+            return item;
+        }
+
+        private static AppointmentItem Find(AddInHarness harness, string subject)
+        {
+            return harness.Outlook.Session.GetDefaultFolder(9).Items.Cast<AppointmentItem>().Single(i => i.Subject == subject);
+        }
+
+        /// <summary>
+        /// The n-th control of the inspector's booking toolbar: Add, Edit, message button, Book
+        /// Room, Book Other.
+        /// </summary>
+        private static CommandBarControl Control(AppointmentItem item, int index)
+        {
+            return item.GetInspector.CommandBars.Item("Tallerel").Controls.Item(index);
+        }
+
+        /// <summary>
+        /// Waits until the toolbar shows the button with that caption (and tooltip) as the only one.
+        /// </summary>
+        private static void WaitFor(AppointmentItem item, string caption, string toolTip = null)
+        {
+            AddInHarness.WaitFor(() =>
+            {
+                var shown = Enumerable.Range(1, 3).Select(i => Control(item, i)).Where(c => c.Visible).ToList();
+                return shown.Count == 1 && shown[0].Enabled && shown[0].Caption == caption && (toolTip == null || shown[0].TooltipText == toolTip);
+            });
+        }
+
+        /// <summary>
+        /// Opens a popup menu of the toolbar; its resources by submenu path, "(taken)" when unavailable.
+        /// </summary>
+        private static string[] Open(AppointmentItem item, int index)
+        {
+            var menu = (CommandBarPopup)Control(item, index);
+            Assert.True(menu.Visible && menu.Enabled);
+            menu.Execute();
+            return Leaves(menu, "").Select(x => x.Key + (x.Value.Enabled ? "" : " (taken)")).ToArray();
+        }
+
+        private static IEnumerable<KeyValuePair<string, CommandBarControl>> Leaves(CommandBarPopup menu, string path)
+        {
+            return menu.Controls.Cast<CommandBarControl>().SelectMany(c => c is CommandBarPopup
+                ? Leaves((CommandBarPopup)c, path + c.Caption + "/")
+                : new[] { new KeyValuePair<string, CommandBarControl>(path + c.Caption, c) });
+        }
+
+        /// <summary>
+        /// Runs the click that opens a browser dialog (it waits for the dialog, as in Outlook), then,
+        /// while the dialog shows, what the user does in it, and closes it; its browser is returned.
+        /// </summary>
+        private static WebViewer InBrowserDialog(Action click, Action inDialog = null)
+        {
+            var clicked = new Thread(() => click());
+            clicked.Start();
+            Form dialog = null;
+            AddInHarness.WaitFor(() => (dialog = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Controls.OfType<WebViewer>().Any())) != null);
+            if (inDialog != null) inDialog();
+            var browser = dialog.Controls.OfType<WebViewer>().Single();
+            dialog.Invoke(new Action(dialog.Close));
+            Assert.True(clicked.Join(20000));
+            return browser;
+        }
+
+        private static string Bookings(string times)
+        {
+            var day = Day.ToString("yyyy-MM-dd ");
+            return "Room Alder" + Environment.NewLine + "(" + day + times + ") " + Environment.NewLine + "Projector" + Environment.NewLine + "(" + day + times + ") ";
+        }
+
+        private static Tallerel.Interchange.MeetingDescription ServerMeeting()
+        {
+            return IoC.Resolve<ITallerelHttpSession>().GetMeetingInfoByOutlookAppointmentId(new AppointmentId { GlobalAppointmentId = Meeting101 });
+        }
+
+        private static void MoveMeeting101(JObject seed)
+        {
+            foreach (var time in seed.SelectTokens("Meetings[0]..LocalTime").Cast<JValue>())
+            {
+                time.Value = Day + ((DateTime)time.Value).TimeOfDay;
+            }
+        }
+
+        /// <summary>
+        /// Meeting 101 of the seed as Ann Lee sent it, with its ids.
+        /// </summary>
+        private static JObject Meeting101Item()
+        {
+            var item = Item("Quarterly review", Day.AddHours(10));
+            item["EntryID"] = "00000000D2A3B4C5E6F70819203142536475869701000000000000000000000000";
+            item["GlobalAppointmentID"] = Meeting101;
+            item["MeetingStatus"] = 1;
+            item["Sent"] = true;
+            item["Recipients"] = new JArray(new[] { "ann.lee", "ben.ortiz" }.Select((cn, i) => new JObject
+            {
+                ["Name"] = cn, ["Address"] = AddInHarness.Dn + cn, ["_smtp"] = cn + "@example.test", ["_entryType"] = "EX",
+                ["Resolved"] = true, ["MeetingResponseStatus"] = i == 0 ? 1 : 3
+            }));
+            return item;
+        }
+
+        /// <summary>
+        /// A saved one-hour appointment of the mailbox file.
+        /// </summary>
+        private static JObject Item(string subject, DateTime start)
+        {
+            return new JObject
+            {
+                ["EntryID"] = "00000000" + Guid.NewGuid().ToString("N"), ["GlobalAppointmentID"] = "040000008200E00074C5B7101A82E008" + Guid.NewGuid().ToString("N"),
+                ["Subject"] = subject, ["Start"] = start, ["End"] = start.AddHours(1), ["Organizer"] = "Ann Lee"
+            };
+        }
+
+        private static string Mailbox(params JObject[] items)
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, new JObject { ["CalendarEntryID"] = "00000000AA", ["Items"] = new JArray(items) }.ToString());
+            return file;
+        }
+    }
+}
