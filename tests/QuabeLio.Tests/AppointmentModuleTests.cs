@@ -86,6 +86,50 @@ namespace QuabeLio.Tests
             }
         }
 
+        [Fact]
+        public void WorkflowResultCarriesTheFinalizedPagesMeetingOrElseTheServersOne()
+        {
+            using (var harness = new AddInHarness(MoveMeeting101, mailbox: Mailbox(Meeting101Item())))
+            {
+                AddInHarness.WaitFor(() => harness.VisibleMenuItems.Contains("Synchronize"));
+                var item = new NativeAppointmentItem(Find(harness, "Quarterly review"), OutlookContext.Current, false);
+                var booked = new Tallerel.Interchange.MeetingDescription { Subject = "Booked", Location = "Harbour Office" };
+                var context = new Booking.AppointmentScenarioContext(true);
+
+                var fromPage = new PlayedBackStrategy(item, "CompletionData", Tallerel.Serialization.Serializer.JsonSerialize(booked), "Message", "Room Cedar was booked.")
+                    .ExecuteApplicationScenario(context);
+                Assert.True(fromPage.WasSuccessful);
+                Assert.Equal("Harbour Office", fromPage.MeetingInfo.Location);
+                Assert.Equal("Room Cedar was booked.", fromPage.Message);
+
+                var fromServer = new PlayedBackStrategy(item).ExecuteApplicationScenario(context);
+                Assert.Equal("Quarterly review", fromServer.MeetingInfo.Subject);
+                Assert.Null(fromServer.Message);
+            }
+        }
+
+        /// <summary>
+        /// Plays the scenario back on a browser double that ends on the finalized page, with the
+        /// given page elements, instead of showing the browser dialog.
+        /// </summary>
+        private class PlayedBackStrategy : Booking.AppointmentScenarioStrategy
+        {
+            private readonly string[] _finalizedPage;
+
+            public PlayedBackStrategy(OutlookAppointmentItem item, params string[] finalizedPage)
+                : base(item, Tallerel.IoC.Resolve<Services.IApplicationService>(), Tallerel.IoC.Resolve<ITallerelHttpSession>())
+            {
+                _finalizedPage = finalizedPage;
+            }
+
+            protected override void PlaybackScenario(Web.BrowserScenario scenario)
+            {
+                var browser = BrowserScenarioTests.Attach(scenario);
+                scenario.Execute();
+                browser.Load(ApplicationSettings.SiteUrl.TrimEnd('/') + "/Booking.NET/Finalization.mvc/Finalized", _finalizedPage);
+            }
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

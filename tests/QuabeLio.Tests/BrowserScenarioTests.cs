@@ -244,7 +244,7 @@ namespace QuabeLio.Tests
             return _settings.SiteUrl + path;
         }
 
-        private static TestBrowser Attach(BrowserScenario scenario)
+        internal static TestBrowser Attach(BrowserScenario scenario)
         {
             var browser = new TestBrowser();
             typeof(BrowserScenario).GetProperty("Browser", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scenario, browser);
@@ -274,7 +274,7 @@ namespace QuabeLio.Tests
         /// Stands in for the browser: it records what the scenario asks of it, and Load raises
         /// DocumentCompleted for a page the server leads to, with the values of its elements.
         /// </summary>
-        private class TestBrowser : IWebBrowser, IWebBrowserDocument
+        internal class TestBrowser : IWebBrowser, IWebBrowserDocument
         {
             private Dictionary<string, string> _elements = new Dictionary<string, string>();
             public readonly List<string> Navigations = new List<string>();
