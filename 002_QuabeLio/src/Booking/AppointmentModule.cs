@@ -15,8 +15,6 @@ namespace QuabeLio.Booking
 	public class AppointmentModule : TallerelAddInModule<ThisAddIn>
 	{
 		private const int AppointmentClass = 26;
-		private const int ControlButton = 1;
-		private const int ControlPopup = 10;
 
 		private readonly IApplicationService _service;
 		private readonly ITallerelHttpSession _session;
@@ -58,7 +56,6 @@ namespace QuabeLio.Booking
 		{
 			var item = inspector.GetProperty<object>("CurrentItem");
 			if (item.GetProperty<int>("Class") != AppointmentClass) return;
-			if (Connectivity.Token != null && Connectivity.Token.IsModuleDisabled(this)) return;
 
 			var appointment = new NativeAppointmentItem(item, Context, true);
 			appointment.AttachInspector(inspector);
@@ -72,11 +69,11 @@ namespace QuabeLio.Booking
 			var resourceService = new ResourceService(_service, appointment);
 			IQuickBookingRenderer renderer = Context.GetServerDefinedConfiguration().QuickBookingEnabled ? (IQuickBookingRenderer)new QuickBookingRenderer() : new NullQuickBookingRenderer();
 			var ui = new AddInAppointmentUI(
-				new CommandBarButtonControl(AddControl(controls, ControlButton), Images.AddBookings, Images.AddBookingsImageMask),
-				new CommandBarButtonControl(AddControl(controls, ControlButton), Images.EditBookings, Images.EditBookingsImageMask),
-				new CommandBarButtonControl(AddControl(controls, ControlButton), Images.Alert, Images.AlertImageMask),
-				new LazyPopupMenu(new CommandBarPopupMenu(AddControl(controls, ControlPopup), commandBars), menu => renderer.RenderRooms(resourceService.LoadResources(), menu)),
-				new LazyPopupMenu(new CommandBarPopupMenu(AddControl(controls, ControlPopup), commandBars), menu => renderer.RenderOther(resourceService.LoadResources(), menu)));
+				new CommandBarButtonControl(CommandBar.AddControl(controls, CommandBar.Button), Images.AddBookings, Images.AddBookingsImageMask),
+				new CommandBarButtonControl(CommandBar.AddControl(controls, CommandBar.Button), Images.EditBookings, Images.EditBookingsImageMask),
+				new CommandBarButtonControl(CommandBar.AddControl(controls, CommandBar.Button), Images.Alert, Images.AlertImageMask),
+				new LazyPopupMenu(new CommandBarPopupMenu(CommandBar.AddControl(controls, CommandBar.Popup), commandBars), menu => renderer.RenderRooms(resourceService.LoadResources(), menu)),
+				new LazyPopupMenu(new CommandBarPopupMenu(CommandBar.AddControl(controls, CommandBar.Popup), commandBars), menu => renderer.RenderOther(resourceService.LoadResources(), menu)));
 
 			var controller = new AppointmentController(
 				new AppointmentProcessorAdapter(appointment, IoC.Resolve<TallerelCalendarEventQueue>()),
@@ -93,11 +90,6 @@ namespace QuabeLio.Booking
 				ui.QuickBookingOtherMenu.Dispose();
 			};
 			controller.Start();
-		}
-
-		private static object AddControl(object controls, int type)
-		{
-			return controls.InvokeMethod("Add", type, Type.Missing, Type.Missing, Type.Missing, true);
 		}
 	}
 }

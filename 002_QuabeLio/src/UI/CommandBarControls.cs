@@ -6,6 +6,20 @@ using System.Linq;
 namespace QuabeLio.UI
 {
     /// <summary>
+    /// Outlook's command bar control types, and how the add-in adds one: temporary, at the end.
+    /// </summary>
+    public static class CommandBar
+    {
+        public const int Button = 1;
+        public const int Popup = 10;
+
+        public static object AddControl(object controls, int type)
+        {
+            return controls.InvokeMethod("Add", type, Type.Missing, Type.Missing, Type.Missing, true);
+        }
+    }
+
+    /// <summary>
     /// A button on an inspector's command bar.
     /// </summary>
     public class CommandBarButtonControl : IOutlookButton
@@ -83,9 +97,6 @@ namespace QuabeLio.UI
     /// </summary>
     public class CommandBarPopupMenu : IOutlookPopupMenu
     {
-        private const int ControlButton = 1;
-        private const int ControlPopup = 10;
-
         private readonly object _popup;
         private readonly object _commandBars;
         private readonly Action _update;
@@ -138,7 +149,7 @@ namespace QuabeLio.UI
 
         public IOutlookPopupMenu AddSubMenu(string caption)
         {
-            var popup = Controls.InvokeMethod("Add", ControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
+            var popup = CommandBar.AddControl(Controls, CommandBar.Popup);
             popup.SetProperty("Caption", caption);
             var subMenu = new CommandBarPopupMenu(popup);
             _subMenus.Add(subMenu);
@@ -147,7 +158,7 @@ namespace QuabeLio.UI
 
         public IOutlookPopupMenuItem AddMenuItem(string id, string caption)
         {
-            var button = Controls.InvokeMethod("Add", ControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+            var button = CommandBar.AddControl(Controls, CommandBar.Button);
             button.SetProperty("Caption", caption);
             button.SetProperty("Tag", id);
             return new CommandBarPopupMenuItem(button);

@@ -9,9 +9,6 @@ namespace QuabeLio.UI
     /// </summary>
     public class CommandBarUIFactory : OutlookUIFactory
     {
-        private const int ControlButton = 1;
-        private const int ControlPopup = 10;
-
         private readonly object _application;
 
         public CommandBarUIFactory(object application)
@@ -22,7 +19,7 @@ namespace QuabeLio.UI
         public override OutlookMenu CreateMenu(string id, string caption)
         {
             var menuBar = _application.InvokeMethod("ActiveExplorer").GetProperty<object>("CommandBars").GetProperty<object>("ActiveMenuBar");
-            var popup = menuBar.GetProperty<object>("Controls").InvokeMethod("Add", ControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
+            var popup = CommandBar.AddControl(menuBar.GetProperty<object>("Controls"), CommandBar.Popup);
             popup.SetProperty("Caption", caption);
             popup.SetProperty("Tag", id);
             return new CommandBarMenu(id, popup);
@@ -39,7 +36,7 @@ namespace QuabeLio.UI
 
             protected override OutlookMenuItem CreateMenuItem(string id, string caption, Image enabledIcon, Image enabledIconMask)
             {
-                var button = _popup.GetProperty<object>("Controls").InvokeMethod("Add", ControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+                var button = CommandBar.AddControl(_popup.GetProperty<object>("Controls"), CommandBar.Button);
                 button.SetProperty("Caption", caption);
                 button.SetProperty("Tag", id);
                 if (enabledIcon != null)
