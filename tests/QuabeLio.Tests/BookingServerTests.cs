@@ -36,7 +36,7 @@ namespace QuabeLio.Tests
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
-            ApplicationSettings.SettingsProvider = new Settings { SiteUrl = "http://127.0.0.1:" + port + "/" };
+            ApplicationSettings.SettingsProvider = new RegistryApplicationSettings { SiteUrl = "http://127.0.0.1:" + port + "/" };
             _server = new BookingServer(port, Path.Combine(Path.GetDirectoryName(typeof(BookingServer).Assembly.Location), "seed.json"));
             _server.Start();
         }
@@ -87,7 +87,8 @@ namespace QuabeLio.Tests
 
         private static TallerelHttpSession Session(string password)
         {
-            return new TallerelHttpSession(new Credentials { DistinguishedName = AnnDistinguishedName, Password = password },
+            ApplicationSettings.SetPasswordForDistinguishedName(AnnDistinguishedName, password);
+            return new TallerelHttpSession(new QuabeLioCredentials(AnnDistinguishedName, ApplicationSettings.SettingsProvider),
                 "Outlook (PNBUID: " + AnnDistinguishedName + "; PNBATTR: ASM QuabeLio,AV 1.0.0.0)");
         }
 
@@ -124,35 +125,6 @@ namespace QuabeLio.Tests
                 Owner = ann,
                 ParentEntryId = "Calendar"
             };
-        }
-
-        private class Credentials : IQuabeLioCredentials
-        {
-            public string DistinguishedName { get; set; }
-            public string Password { get; set; }
-
-            public void ClearCredentials()
-            {
-                DistinguishedName = null;
-                Password = null;
-            }
-        }
-
-        private class Settings : IApplicationSettings
-        {
-            public string SiteUrl { get; set; }
-            public string ServerUserName { get; set; }
-            public string ServerPassword { get; set; }
-            public string ServerDomain { get; set; }
-
-            public void SetPasswordForDistinguishedName(string distinguishedName, string password)
-            {
-            }
-
-            public string GetPasswordForDistinguishedName(string distinguishedName)
-            {
-                return null;
-            }
         }
     }
 }

@@ -32,7 +32,7 @@ namespace QuabeLio.Tests
         private const string AnnDistinguishedName = "/o=Example/ou=First Administrative Group/cn=Recipients/cn=ann.lee";
 
         private readonly BookingServer _server;
-        private readonly Settings _settings;
+        private readonly RegistryApplicationSettings _settings;
         private readonly TallerelHttpSession _session;
 
         public BrowserScenarioTests()
@@ -42,7 +42,8 @@ namespace QuabeLio.Tests
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
-            _settings = new Settings { SiteUrl = "http://127.0.0.1:" + port + "/" };
+            _settings = new RegistryApplicationSettings { SiteUrl = "http://127.0.0.1:" + port + "/" };
+            _settings.SetPasswordForDistinguishedName(AnnDistinguishedName, "");
             ApplicationSettings.SettingsProvider = _settings;
             _server = new BookingServer(port, Path.Combine(Path.GetDirectoryName(typeof(BookingServer).Assembly.Location), "seed.json"));
             _server.Start();
@@ -336,27 +337,6 @@ namespace QuabeLio.Tests
                     _elements[elementIdsAndValues[i]] = elementIdsAndValues[i + 1];
                 }
                 DocumentCompleted(this, new WebBrowserDocumentCompletedEventArgs(Url));
-            }
-        }
-
-        private class Settings : IApplicationSettings
-        {
-            private readonly Dictionary<string, string> _passwords = new Dictionary<string, string>();
-
-            public string SiteUrl { get; set; }
-            public string ServerUserName { get; set; }
-            public string ServerPassword { get; set; }
-            public string ServerDomain { get; set; }
-
-            public void SetPasswordForDistinguishedName(string distinguishedName, string password)
-            {
-                _passwords[distinguishedName] = password;
-            }
-
-            public string GetPasswordForDistinguishedName(string distinguishedName)
-            {
-                string password;
-                return _passwords.TryGetValue(distinguishedName, out password) ? password : null;
             }
         }
     }

@@ -21,8 +21,10 @@ namespace QuabeLio.Tests
 
         public TallerelHttpSessionTests()
         {
-            ApplicationSettings.SettingsProvider = new Settings { SiteUrl = _server.BaseUrl };
-            _session = new TallerelHttpSession(new Credentials(), UserAgent);
+            var settings = new RegistryApplicationSettings { SiteUrl = _server.BaseUrl };
+            settings.SetPasswordForDistinguishedName("/o=Org/cn=ann", "sécret");
+            ApplicationSettings.SettingsProvider = settings;
+            _session = new TallerelHttpSession(new QuabeLioCredentials("/o=Org/cn=ann", settings), UserAgent);
         }
 
         [Fact]
@@ -71,23 +73,6 @@ namespace QuabeLio.Tests
         public void Dispose()
         {
             _server.Dispose();
-        }
-
-        private class Credentials : IQuabeLioCredentials
-        {
-            public string DistinguishedName { get { return "/o=Org/cn=ann"; } }
-            public string Password { get { return "sécret"; } }
-            public void ClearCredentials() { }
-        }
-
-        private class Settings : IApplicationSettings
-        {
-            public string SiteUrl { get; set; }
-            public string ServerUserName { get; set; }
-            public string ServerPassword { get; set; }
-            public string ServerDomain { get; set; }
-            public void SetPasswordForDistinguishedName(string distinguishedName, string password) { }
-            public string GetPasswordForDistinguishedName(string distinguishedName) { return null; }
         }
 
         private class Recorded
