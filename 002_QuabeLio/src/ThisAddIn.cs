@@ -22,6 +22,7 @@ namespace QuabeLio
 
 		private readonly IApplicationSettings _settings = new RegistryApplicationSettings();
 		private OutlookUIFactory _uiFactory;
+		private OutlookProfile _profile;
 
 		private void ThisAddIn_Startup(object sender, EventArgs e)
 		{
@@ -51,6 +52,21 @@ namespace QuabeLio
 			get { return Application.GetProperty<object>("Inspectors"); }
 		}
 
+		private OutlookProfile ReadProfile()
+		{
+			var user = Session.GetProperty<object>("CurrentUser");
+			var addressEntry = user.GetProperty<object>("AddressEntry");
+			var exchangeUser = addressEntry.InvokeMethod("GetExchangeUser");
+			var distinguishedName = addressEntry.GetProperty<string>("Address");
+			return new OutlookProfile(
+				user.GetProperty<string>("Name"),
+				distinguishedName,
+				Utils.ConvertLegacyExchangeDistinguishedNameToEntryID(distinguishedName),
+				exchangeUser.GetProperty<string>("PrimarySmtpAddress"),
+				addressEntry.GetProperty<string>("Type") == OutlookConstants.EXCHANGE_ADDRESSENTRY_TYPE,
+				ExchangeConnectionMode.IsNonCachedMode());
+		}
+
 		#region IBookingOutlookAddIn
 
 		public bool ShouldBeActivated(IOutlookContext context)
@@ -58,22 +74,12 @@ namespace QuabeLio
 			return true;
 		}
 
+		/// <summary>
+		/// The profile of an Outlook session does not change, so it is read from Outlook once.
+		/// </summary>
 		public OutlookProfile CurrentProfile
 		{
-			get
-			{
-				var user = Session.GetProperty<object>("CurrentUser");
-				var addressEntry = user.GetProperty<object>("AddressEntry");
-				var exchangeUser = addressEntry.InvokeMethod("GetExchangeUser");
-				var distinguishedName = addressEntry.GetProperty<string>("Address");
-				return new OutlookProfile(
-					user.GetProperty<string>("Name"),
-					distinguishedName,
-					Utils.ConvertLegacyExchangeDistinguishedNameToEntryID(distinguishedName),
-					exchangeUser.GetProperty<string>("PrimarySmtpAddress"),
-					addressEntry.GetProperty<string>("Type") == OutlookConstants.EXCHANGE_ADDRESSENTRY_TYPE,
-					ExchangeConnectionMode.IsNonCachedMode());
-			}
+			get { return _profile ?? (_profile = ReadProfile()); }
 		}
 
 		public OutlookUIFactory UIFactory
