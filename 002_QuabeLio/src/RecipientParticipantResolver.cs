@@ -26,7 +26,7 @@ namespace QuabeLio
 		/// An Exchange recipient carries its legacy distinguished name as its address and its
 		/// SMTP address on the Exchange user; any other recipient has only an SMTP address.
 		/// </summary>
-		public static ParticipantDescriptor ToParticipant(object recipient)
+		private static ParticipantDescriptor ToParticipant(object recipient)
 		{
 			var addressEntry = recipient.GetProperty<object>("AddressEntry");
 			var address = recipient.GetProperty<string>("Address");

@@ -55,11 +55,10 @@ namespace QuabeLio.Booking
 		private static List<KeyValuePair<int, ResourceDescription>> GetInvitedResources(OutlookAppointmentItem appointmentItem, IList<ResourceDescription> coexistedExchangeResources)
 		{
 			var invited = new List<KeyValuePair<int, ResourceDescription>>();
-			var recipients = appointmentItem.Item.GetProperty<object>("Recipients");
-			var count = recipients.GetProperty<int>("Count");
-			for (var index = 1; index <= count; index++)
+			var participants = new RecipientParticipantResolver().GetAppointmentParticipants(appointmentItem, false);
+			for (var index = 1; index <= participants.Count; index++)
 			{
-				var participant = RecipientParticipantResolver.ToParticipant(recipients.InvokeMethod("Item", index));
+				var participant = participants[index - 1];
 				var resource = coexistedExchangeResources.FirstOrDefault(x => x.HasExchangeAddress(participant.ExchangeAddress ?? "") || x.IsExchangeAlias(participant.SmtpAddress ?? "")
 					|| string.Equals(x.ExchangeEmailAddress, participant.SmtpAddress, StringComparison.OrdinalIgnoreCase));
 				if (resource != null)
