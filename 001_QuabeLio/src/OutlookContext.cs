@@ -474,8 +474,7 @@ namespace QuabeLio
             addinInfo.OutlookVersion = new OutlookVersion(m_OutlookAddIn.OutlookProductVersion,
                 officeVersionInfo.ProductVersion);
 
-            var path = addinAssembly.CodeBase.Replace(@"file:///", "");
-            addinInfo.AddInProgramFolder = Path.GetFullPath(path.Substring(0, path.LastIndexOf("/")));
+            addinInfo.AddInProgramFolder = Path.GetDirectoryName(new Uri(addinAssembly.CodeBase).LocalPath);
             // CurrentProfile must be non-null by the time the constructor runs, otherwise
             // construction throws.
             addinInfo.UserDistinguishedName = CurrentProfile.UserDistinguishedName;

@@ -17,6 +17,7 @@ namespace QuabeLio.Tests
                 var menu = (OutlookStandIn.CommandBarPopup)harness.Menu;
                 Assert.Equal("Tallerel", menu.Caption);
                 Assert.Contains("About Tallerel Booking", harness.VisibleMenuItems);
+                Assert.Equal(Path.GetDirectoryName(typeof(ThisAddIn).Assembly.Location), OutlookContext.Current.AddInInfo.AddInProgramFolder);
                 AddInHarness.WaitFor(() => File.ReadAllText(Log.LogFileName).Substring(logged).Contains("Core initialization"));
                 AddInHarness.WaitFor(() => harness.VisibleMenuItems.Contains("Synchronize"));
             }
