@@ -298,6 +298,17 @@ namespace OutlookStandIn
             return _data.Pattern;
         }
 
+        /// <summary>As Outlook's recurrence dialog: the pattern chosen (ending after a count, else on a date) reaches the item as one change.</summary>
+        internal void ApplyRecurrence(int type, int occurrences, DateTime endDate)
+        {
+            Update(d =>
+            {
+                if (d.Pattern == null) d.Pattern = new RecurrencePattern { Master = this };
+                d.Pattern.Define(type, occurrences, endDate);
+                return Reset();
+            }, "IsRecurring");
+        }
+
         public void ClearRecurrencePattern()
         {
             if (_master != null) throw new InvalidOperationException("An occurrence has no recurrence pattern of its own");

@@ -148,6 +148,16 @@ namespace OutlookStandIn
             }
         }
 
+        /// <summary>A pattern of this type from the master's start, ending after a count, else on a date.</summary>
+        internal void Define(int type, int occurrences, DateTime endDate)
+        {
+            SetDefaults(type);
+            _occurrences = occurrences;
+            _endByCount = occurrences > 0;
+            _endDate = endDate.Date;
+            _noEndDate = false;
+        }
+
         /// <summary>The fields Outlook gives a pattern of this type from the master's start.</summary>
         internal void SetDefaults(int type)
         {

@@ -462,10 +462,7 @@ namespace OutlookStandIn
             Commit();
             if (_recurrence.SelectedIndex == 0) _item.ClearRecurrencePattern();
             if (_recurrence.SelectedIndex <= 0) return;
-            var pattern = _item.GetRecurrencePattern();
-            pattern.RecurrenceType = _recurrence.SelectedIndex - 1;
-            if (_count.Value > 0) pattern.Occurrences = (int)_count.Value;
-            else pattern.PatternEndDate = _until.Value.Date;
+            _item.ApplyRecurrence(_recurrence.SelectedIndex - 1, (int)_count.Value, _until.Value);
         }
     }
 }

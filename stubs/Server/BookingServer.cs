@@ -175,7 +175,8 @@ namespace QuabeLio.Server
                     return;
                 case "getmeetinginfobyappointmentid":
                     Meeting meeting;
-                    WriteJson(response, Match(FormAppointmentId(ReadFields(body)), out meeting) > 0 ? Describe(meeting) : null);
+                    var appointmentId = FormAppointmentId(ReadFields(body));
+                    WriteJson(response, Match(appointmentId, out meeting) > 0 ? Describe(meeting, appointmentId) : null);
                     return;
                 case "deletemeetingwithappointmentid":
                     Delete(FormAppointmentId(ReadFields(body)));
@@ -282,11 +283,12 @@ namespace QuabeLio.Server
         #region Meetings
 
         // The meeting id, or a negative OutlookResponseCode; meeting is the one matched (the series
-        // for an occurrence of it, also when that occurrence is deleted).
+        // for an occurrence of it, also when that occurrence is deleted). An occurrence's global id
+        // is its series' with the occurrence's date in it.
         private int Match(AppointmentId id, out Meeting meeting)
         {
             meeting = null;
-            var keyed = _state.Meetings.Where(m => !string.IsNullOrEmpty(id.GlobalAppointmentId) && m.GlobalAppointmentId == id.GlobalAppointmentId).ToList();
+            var keyed = _state.Meetings.Where(m => !string.IsNullOrEmpty(id.GlobalAppointmentId) && SameSeries(m.GlobalAppointmentId, id.GlobalAppointmentId)).ToList();
             if (keyed.Count == 0) keyed = _state.Meetings.Where(m => id.ApplicationGuid != Guid.Empty && m.ApplicationGuid == id.ApplicationGuid).ToList();
 
             var exact = keyed.Where(m => m.OccurrenceStart == id.Occurrence).ToList();
@@ -343,8 +345,9 @@ namespace QuabeLio.Server
             Meeting meeting;
             if (Match(appointment.Id, out meeting) <= 0) return;
 
+            // A series master's id carries the series' start as its occurrence.
             var occurrence = appointment.Id.Occurrence;
-            if (occurrence.HasValue && meeting.OccurrenceStart == null)
+            if (occurrence.HasValue && meeting.OccurrenceStart == null && appointment.IsOccurrence)
             {
                 // An occurrence of a booked series: a changed occurrence gets a meeting of its own.
                 var exception = Exception(appointment, occurrence.Value);
@@ -360,7 +363,7 @@ namespace QuabeLio.Server
         }
 
         // Stores the appointment's effective subject, privacy, period and participants, moves the
-        // bookings with the period, and records the series' deleted occurrences.
+        // bookings with the period, and records the series' occurrences and deleted occurrences.
         private void Apply(Meeting meeting, AppointmentDescriptor appointment)
         {
             var id = appointment.Id;
@@ -386,6 +389,10 @@ namespace QuabeLio.Server
             if (!string.IsNullOrEmpty(id.GlobalAppointmentId))
             {
                 meeting.GlobalAppointmentId = meeting.OutlookEntryId = id.GlobalAppointmentId;
+            }
+            if (meeting.OccurrenceStart == null && !appointment.IsOccurrence)
+            {
+                meeting.Occurrences = appointment.Recurrence == null ? new List<DateTime>() : Occurrences(appointment.Recurrence, period.Start.LocalTime);
             }
             if (meeting.OccurrenceStart == null && appointment.Recurrence != null)
             {
@@ -425,9 +432,13 @@ namespace QuabeLio.Server
             return meeting;
         }
 
-        private MeetingDescription Describe(Meeting meeting)
+        // An occurrence of a series (its global id carries its date) is described at its own time,
+        // with its own id.
+        private MeetingDescription Describe(Meeting meeting, AppointmentId id)
         {
-            var booked = meeting.Bookings.Select(b => new { Booking = b, Resource = _state.Resources.FirstOrDefault(r => r.Id == b.ResourceId) })
+            var ofOccurrence = meeting.OccurrenceStart == null && id.Occurrence.HasValue && id.GlobalAppointmentId != OccurrenceId(id.GlobalAppointmentId, null);
+            var shift = ofOccurrence ? id.Occurrence.Value - meeting.MeetingPeriod.Start.LocalTime : TimeSpan.Zero;
+            var booked = meeting.Bookings.Select(b => Shift(b, shift)).Select(b => new { Booking = b, Resource = _state.Resources.FirstOrDefault(r => r.Id == b.ResourceId) })
                 .Where(x => x.Resource != null).ToList();
             var rooms = booked.Where(x => x.Resource.ResourceType == "Rooms").Select(x => x.Resource.Location).Distinct().ToArray();
             return new MeetingDescription
@@ -435,8 +446,8 @@ namespace QuabeLio.Server
                 Subject = meeting.Subject,
                 IsPrivate = meeting.IsPrivate,
                 Location = rooms.Length == 0 ? null : string.Join(", ", rooms),
-                OutlookEntryId = meeting.OutlookEntryId,
-                MeetingPeriod = meeting.MeetingPeriod,
+                OutlookEntryId = ofOccurrence ? id.GlobalAppointmentId : meeting.OutlookEntryId,
+                MeetingPeriod = Shift(meeting.MeetingPeriod, shift),
                 OutlookParticipants = meeting.OutlookParticipants,
                 BookingInfo = booked.Select(x => new BookingDescription
                 {
@@ -447,6 +458,67 @@ namespace QuabeLio.Server
                     Resource = x.Resource.WithAvailability(IsFree(x.Resource.Id, x.Booking.Period.Start.LocalTime, x.Booking.Period.End.LocalTime, meeting))
                 }).ToList()
             };
+        }
+
+        private static Period Shift(Period period, TimeSpan shift)
+        {
+            return shift == TimeSpan.Zero ? period : Period.Of(period.Start.LocalTime + shift, period.End.LocalTime + shift, period.Start.TimeZoneId);
+        }
+
+        private static Booking Shift(Booking booking, TimeSpan shift)
+        {
+            return new Booking { Id = booking.Id, ResourceId = booking.ResourceId, Quantity = booking.Quantity, Period = Shift(booking.Period, shift) };
+        }
+
+        // The stored bookings of a meeting; a series' at each of its occurrences that is neither
+        // deleted nor a meeting of its own.
+        private IEnumerable<Booking> Bookings(Meeting meeting)
+        {
+            if (meeting.Occurrences.Count == 0) return meeting.Bookings;
+            return meeting.Occurrences
+                .Where(o => !meeting.DeletedOccurrences.Contains(o) && !_state.Meetings.Any(m => m.OccurrenceStart == o && SameSeries(m.GlobalAppointmentId, meeting.GlobalAppointmentId)))
+                .SelectMany(o => meeting.Bookings.Select(b => Shift(b, o - meeting.MeetingPeriod.Start.LocalTime)));
+        }
+
+        // Outlook's global object id with an occurrence's date (year, month, day) in bytes 16 to
+        // 19, or zeros there for the series itself.
+        private static string OccurrenceId(string globalId, DateTime? occurrence)
+        {
+            if (globalId == null || globalId.Length < 40) return globalId;
+            var date = occurrence.HasValue ? (occurrence.Value.Year << 16) | (occurrence.Value.Month << 8) | occurrence.Value.Day : 0;
+            return globalId.Substring(0, 32) + date.ToString("X8") + globalId.Substring(40);
+        }
+
+        private static bool SameSeries(string globalId, string otherGlobalId)
+        {
+            return OccurrenceId(globalId, null) == OccurrenceId(otherGlobalId, null);
+        }
+
+        // The original starts of a series' occurrences: the days from its first occurrence to the
+        // pattern's end date that the pattern selects, up to its count; none for an endless one.
+        private static List<DateTime> Occurrences(RecurrenceData pattern, DateTime first)
+        {
+            var occurrences = new List<DateTime>();
+            var interval = Math.Max(1, pattern.Interval);
+            var day = first.Date;
+            while (!pattern.IsInfiniteRecurrence && day <= pattern.PatternEndDate.LocalTime.Date
+                && (pattern.NumberOfOccurrences <= 0 || occurrences.Count < pattern.NumberOfOccurrences))
+            {
+                var months = (day.Year - first.Year) * 12 + day.Month - first.Month;
+                var weekdays = Enumerable.Range(1, DateTime.DaysInMonth(day.Year, day.Month)).Select(d => new DateTime(day.Year, day.Month, d))
+                    .Where(d => (pattern.DayOfWeekMask & (1 << (int)d.DayOfWeek)) != 0).ToList();
+                var nth = pattern.Instance >= 5 ? weekdays.LastOrDefault() == day : weekdays.IndexOf(day) + 1 == pattern.Instance;
+                var dayOfMonth = day.Day == Math.Min(pattern.DayOfMonth, DateTime.DaysInMonth(day.Year, day.Month));
+                var inMonth = months % interval == 0 && (pattern.RecurrenceType < 5 || day.Month == pattern.MonthOfYear);
+                if (pattern.RecurrenceType == 0 ? (day - first.Date).Days % interval == 0
+                    : pattern.RecurrenceType == 1 ? weekdays.Contains(day) && ((day - first.Date).Days + (int)first.DayOfWeek) / 7 % interval == 0
+                    : inMonth && (pattern.RecurrenceType == 2 || pattern.RecurrenceType == 5 ? dayOfMonth : nth))
+                {
+                    occurrences.Add(day + first.TimeOfDay);
+                }
+                day = day.AddDays(1);
+            }
+            return occurrences;
         }
 
         private static string PeriodText(Period period)
@@ -472,7 +544,7 @@ namespace QuabeLio.Server
 
         private bool IsFree(int resourceId, DateTime from, DateTime to, Meeting except)
         {
-            return !_state.Meetings.Where(m => m != except).SelectMany(m => m.Bookings)
+            return !_state.Meetings.Where(m => m != except).SelectMany(Bookings)
                 .Any(b => b.ResourceId == resourceId && b.Period.Start.LocalTime < to && from < b.Period.End.LocalTime);
         }
 

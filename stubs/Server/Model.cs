@@ -104,6 +104,10 @@ namespace QuabeLio.Server
         public List<JObject> OutlookParticipants { get; set; } = new List<JObject>();
         public List<Booking> Bookings { get; set; } = new List<Booking>();
         public List<DateTime> DeletedOccurrences { get; set; } = new List<DateTime>();
+
+        // The original starts of a series' occurrences, the first at MeetingPeriod (empty for a
+        // single appointment or a meeting of one occurrence).
+        public List<DateTime> Occurrences { get; set; } = new List<DateTime>();
     }
 
     internal class Booking
@@ -229,9 +233,29 @@ namespace QuabeLio.Server
         public bool IsDeleted { get; set; }
     }
 
+    // RecurrenceDescriptor: Outlook's RecurrencePattern (types 0 daily, 1 weekly, 2 monthly,
+    // 3 month-nth, 5 yearly, 6 year-nth; days Sunday 1 to Saturday 64; Instance 5 is the last).
     internal class RecurrenceData
     {
         public AppointmentData[] Exceptions { get; set; }
+
+        public int RecurrenceType { get; set; }
+
+        public int Interval { get; set; }
+
+        public int DayOfWeekMask { get; set; }
+
+        public int DayOfMonth { get; set; }
+
+        public int MonthOfYear { get; set; }
+
+        public int Instance { get; set; }
+
+        public int NumberOfOccurrences { get; set; }
+
+        public bool IsInfiniteRecurrence { get; set; }
+
+        public ZonedTime PatternEndDate { get; set; }
     }
 
     #endregion

@@ -270,6 +270,42 @@ namespace QuabeLio.Tests
             }
         }
 
+        /// <summary>
+        /// The booked meeting made a daily series of 3 and renamed, its second occurrence opened,
+        /// moved and saved, its third deleted from the calendar.
+        /// </summary>
+        [Fact]
+        public void BookedSeriesItsOpenOccurrenceAndADeletedOneReachTheServerWhenSaved()
+        {
+            using (var harness = new AddInHarness(MoveMeeting101, mailbox: Mailbox(Meeting101Item())))
+            {
+                var item = Find(harness, "Quarterly review");
+                item.Display();
+                WaitFor(item, "Edit Bookings");
+                var pattern = item.GetRecurrencePattern();
+                pattern.RecurrenceType = 0;
+                pattern.Occurrences = 3;
+                item.Subject = "Daily review";
+                item.Save();
+                item.Close(0);
+
+                var second = pattern.GetOccurrence(Day.AddDays(1).AddHours(10));
+                AddInHarness.WaitFor(() => ServerMeeting(second, 1).Subject == "Daily review");
+                second.Display();
+                WaitFor(second, "Edit Bookings", Bookings("10:00 - 11:00", 1));
+                second.Start = Day.AddDays(1).AddHours(11);
+                Thread.Sleep(300);
+                second.Save();
+                WaitFor(second, "Edit Bookings", Bookings("11:00 - 12:00", 1));
+                Assert.Equal(Day.AddDays(1).AddHours(11), ServerMeeting(second, 1).MeetingPeriod.Start);
+
+                var third = pattern.GetOccurrence(Day.AddDays(2).AddHours(10));
+                var thirdId = OccurrenceId(third, 2);
+                third.Delete();
+                AddInHarness.WaitFor(() => IoC.Resolve<ITallerelHttpSession>().GetMeetingIdByOutlookAppointmentId(thirdId) == -511);
+            }
+        }
+
         private static AppointmentItem New(AddInHarness harness, DateTime start)
         {
             var item = harness.Outlook.CreateItem(1);
@@ -338,15 +374,24 @@ namespace QuabeLio.Tests
             return browser;
         }
 
-        private static string Bookings(string times)
+        private static string Bookings(string times, int days = 0)
         {
-            var day = Day.ToString("yyyy-MM-dd ");
+            var day = Day.AddDays(days).ToString("yyyy-MM-dd ");
             return "Room Alder" + Environment.NewLine + "(" + day + times + ") " + Environment.NewLine + "Projector" + Environment.NewLine + "(" + day + times + ") ";
         }
 
-        private static Tallerel.Interchange.MeetingDescription ServerMeeting()
+        private static Tallerel.Interchange.MeetingDescription ServerMeeting(AppointmentItem occurrence = null, int days = 0)
         {
-            return IoC.Resolve<ITallerelHttpSession>().GetMeetingInfoByOutlookAppointmentId(new AppointmentId { GlobalAppointmentId = Meeting101 });
+            var id = occurrence == null ? new AppointmentId { GlobalAppointmentId = Meeting101 } : OccurrenceId(occurrence, days);
+            return IoC.Resolve<ITallerelHttpSession>().GetMeetingInfoByOutlookAppointmentId(id);
+        }
+
+        /// <summary>
+        /// The id of meeting 101's occurrence on the day that many days after its first.
+        /// </summary>
+        private static AppointmentId OccurrenceId(AppointmentItem occurrence, int days)
+        {
+            return new AppointmentId { GlobalAppointmentId = occurrence.GlobalAppointmentID, OriginalOccurrenceStartTime = Day.AddDays(days).AddHours(10).InLocalTimeZone() };
         }
 
         private static void MoveMeeting101(JObject seed)

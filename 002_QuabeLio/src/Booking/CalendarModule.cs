@@ -85,12 +85,12 @@ namespace QuabeLio.Booking
 
 		private void ItemChanged(object item)
 		{
-			var open = FindOpenAppointment(item);
+			FindOpenAppointment(item);
 			var calendarEvent = CreateEvent(item, EventType.ItemChanged);
 			Remember(calendarEvent.AppointmentDescriptor);
 			_queue.Enqueue(calendarEvent);
 
-			if (open != null) open.OnChangedInCalendar();
+			foreach (var open in FindOpenItemsOfSeries(item)) open.OnChangedInCalendar();
 		}
 
 		/// <summary>
@@ -157,6 +157,29 @@ namespace QuabeLio.Booking
 			var open = Context.FindOpenAppointment(x => x.GlobalAppointmentID == globalId);
 			if (open != null) OutlookAppointmentIdManager.Store(open, open.ApplicationGuid);
 			return open;
+		}
+
+		/// <summary>
+		/// The open item itself and, for a series, its open occurrences, whose saves Outlook raises
+		/// as changes of the series: an occurrence's global id is the series' with the occurrence's
+		/// date in bytes 16 to 19.
+		/// </summary>
+		private List<OutlookAppointmentItem> FindOpenItemsOfSeries(object item)
+		{
+			var seriesId = SeriesId(item.GetProperty<string>("GlobalAppointmentID"));
+			var open = new List<OutlookAppointmentItem>();
+			// The predicate gathers every match; FindOpenAppointment itself gives only the first.
+			Context.FindOpenAppointment(x =>
+			{
+				if (SeriesId(x.GlobalAppointmentID) == seriesId) open.Add(x);
+				return false;
+			});
+			return open;
+		}
+
+		private static string SeriesId(string globalId)
+		{
+			return globalId == null || globalId.Length < 40 ? globalId : globalId.Substring(0, 32) + "00000000" + globalId.Substring(40);
 		}
 
 		private void Handle(Action action)
