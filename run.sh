@@ -27,8 +27,8 @@ PY
       dotnet build "$project" -c Release -nologo -v q
     done
     port="${PORT:-8085}"
-    # The server stand-in runs until its standard input closes.
-    sleep infinity | mono stubs/Server/bin/Release/net48/QuabeLio.Server.exe "$port" &
+    # The server stand-in runs until its standard input closes: this script holds it open until it ends.
+    exec 3> >(mono stubs/Server/bin/Release/net48/QuabeLio.Server.exe "$port")
     server=$!
     trap 'kill "$server" 2>/dev/null' EXIT
     dn="/o=Example/ou=First Administrative Group/cn=Recipients/cn"

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using Newtonsoft.Json;
 
 namespace OutlookStandIn
@@ -370,12 +371,21 @@ namespace OutlookStandIn
             if (IsOpen) Close(0);
         }
 
-        /// <summary>Close, then save (0, and 2 for "prompt") or discard (1), then the inspector's Deactivate and Close.</summary>
+        /// <summary>
+        /// Close, then save (0) or discard (1), then the inspector's Deactivate and Close. Prompt (2) asks
+        /// whether to save unsaved changes: Yes saves, No discards, Cancel leaves the item open.
+        /// </summary>
         public new void Close(int saveMode)
         {
             RaiseClose();
+            if (saveMode == 2 && !_isSaved)
+            {
+                var answer = MessageBox.Show("Do you want to save changes?", "Microsoft Outlook", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
+                if (answer == DialogResult.Cancel) return;
+                saveMode = answer == DialogResult.Yes ? 0 : 1;
+            }
             if (saveMode == 1) Revert();
-            else if (saveMode == 0 || saveMode == 2) Save();
+            else if (saveMode == 0) Save();
             Inspector inspector;
             lock (Sync)
             {

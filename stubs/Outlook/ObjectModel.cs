@@ -81,7 +81,7 @@ namespace OutlookStandIn
             return new AppointmentItem(this);
         }
 
-        /// <summary>Closes the open items (as saving), the explorer, then ends the program.</summary>
+        /// <summary>Closes the open items (asking whether to save their changes), the explorer, then ends the program.</summary>
         public void Quit()
         {
             lock (Sync)

@@ -21,11 +21,12 @@ namespace OutlookStandIn
             Controls.Add(statusStrip);
         }
 
+        /// <summary>Runs the action on the UI thread, unless the window has closed by then.</summary>
         internal void Post(Action action)
         {
             try
             {
-                if (IsHandleCreated && !IsDisposed) BeginInvoke(action);
+                if (IsHandleCreated && !IsDisposed) BeginInvoke(new Action(() => { if (!IsDisposed) action(); }));
             }
             catch (InvalidOperationException)
             {
@@ -79,7 +80,7 @@ namespace OutlookStandIn
             bars.Changed += changed;
             bars.PopupExecuted += executed;
             form.Load += (s, e) => Refresh();
-            form.FormClosing += (s, e) =>
+            form.FormClosed += (s, e) =>
             {
                 foreach (var menu in DropDowns(strip.Items)) menu.HideDropDown();
                 bars.Changed -= changed;
@@ -234,7 +235,13 @@ namespace OutlookStandIn
             application.Quitting += () => Post(Close);
             Load += (s, e) => RefreshList();
             Activated += (s, e) => Run(() => application.Inspectors.SetActive(null));
-            FormClosing += (s, e) => Run(application.Quit);
+            FormClosing += (s, e) =>
+            {
+                // Each open item's window is closed as by its user, so its edited field is kept and Cancel keeps it open.
+                foreach (var form in System.Windows.Forms.Application.OpenForms.OfType<InspectorForm>().ToList()) form.Close();
+                e.Cancel = application.Inspectors.Count > 0;
+                if (!e.Cancel) Run(application.Quit);
+            };
         }
 
         private AppointmentItem Selected
@@ -335,7 +342,11 @@ namespace OutlookStandIn
 
             foreach (var field in new Control[] { _subject, _location, _start, _end })
             {
-                field.Validated += (s, e) => Run(Commit);
+                field.Validated += (s, e) =>
+                {
+                    // Closing the window validates its fields again, after the item has closed.
+                    if (!_closing) Run(Commit);
+                };
             }
             _private.Click += (s, e) => Run(() => _item.Sensitivity = _private.Checked ? 2 : 0);
             Action<string> changed = name =>
@@ -364,6 +375,8 @@ namespace OutlookStandIn
                     Commit();
                     _inspector.Close(2);
                 });
+                e.Cancel = _inspector.IsOpen;
+                _closing = !e.Cancel;
             };
             FormClosed += (s, e) =>
             {

@@ -17,8 +17,8 @@ namespace QuabeLio.Tests
     /// <summary>
     /// Starts the add-in as Outlook does, on the Outlook stand-in, against the booking server
     /// stand-in run in-process on its seed (changed by the test where it asks), from settings that
-    /// hold nothing but SiteUrl and Ann Lee's password, and closes every message box the add-in
-    /// shows, keeping its text. The calendar starts empty or from a mailbox file.
+    /// hold nothing but SiteUrl and Ann Lee's password, and closes every message box shown with
+    /// Answer (Cancel unless the test sets it), keeping its text. The calendar starts empty or from a mailbox file.
     /// </summary>
     internal sealed class AddInHarness : IDisposable
     {
@@ -26,6 +26,7 @@ namespace QuabeLio.Tests
         private const string SettingsKey = @"Software\Tallerel\QuabeLio";
 
         public readonly List<string> Messages = new List<string>();
+        public System.Windows.Forms.DialogResult Answer = System.Windows.Forms.DialogResult.Cancel;
         public readonly OutlookApplication Outlook;
         public readonly object AddIn;
         public readonly BookingServer Server;
@@ -114,7 +115,7 @@ namespace QuabeLio.Tests
                     var text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                     if (text == null || !closed.Add(form)) continue;
                     lock (Messages) Messages.Add((string)text.GetValue(form));
-                    form.BeginInvoke(new Action(form.Close));
+                    form.BeginInvoke(new Action(() => form.DialogResult = Answer));
                 }
                 Thread.Sleep(50);
             }

@@ -87,6 +87,25 @@ namespace QuabeLio.Tests
         }
 
         [Fact]
+        public void BookedMeetingMovedAndClosedWithoutSavingKeepsItsPeriodOnTheServer()
+        {
+            using (var harness = new AddInHarness(MoveMeeting101, mailbox: Mailbox(Meeting101Item())))
+            {
+                // Outlook's prompt at the close is answered No: the changes are discarded.
+                harness.Answer = System.Windows.Forms.DialogResult.No;
+                var item = Find(harness, "Quarterly review");
+                item.Display();
+                WaitFor(item, "Edit Bookings");
+
+                item.Start = Day.AddHours(11);
+                Thread.Sleep(300);
+                item.Close(2);
+                Assert.Equal("Do you want to save changes?", harness.Messages.Last());
+                Assert.Equal(Day.AddHours(10), ServerMeeting().MeetingPeriod.Start);
+            }
+        }
+
+        [Fact]
         public void WorkflowResultCarriesTheFinalizedPagesMeetingOrElseTheServersOne()
         {
             using (var harness = new AddInHarness(MoveMeeting101, mailbox: Mailbox(Meeting101Item())))
