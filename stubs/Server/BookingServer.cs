@@ -436,7 +436,7 @@ namespace QuabeLio.Server
         // with its own id.
         private MeetingDescription Describe(Meeting meeting, AppointmentId id)
         {
-            var ofOccurrence = meeting.OccurrenceStart == null && id.Occurrence.HasValue && id.GlobalAppointmentId != OccurrenceId(id.GlobalAppointmentId, null);
+            var ofOccurrence = meeting.OccurrenceStart == null && id.Occurrence.HasValue && id.GlobalAppointmentId != SeriesId(id.GlobalAppointmentId);
             var shift = ofOccurrence ? id.Occurrence.Value - meeting.MeetingPeriod.Start.LocalTime : TimeSpan.Zero;
             var booked = meeting.Bookings.Select(b => Shift(b, shift)).Select(b => new { Booking = b, Resource = _state.Resources.FirstOrDefault(r => r.Id == b.ResourceId) })
                 .Where(x => x.Resource != null).ToList();
@@ -480,18 +480,16 @@ namespace QuabeLio.Server
                 .SelectMany(o => meeting.Bookings.Select(b => Shift(b, o - meeting.MeetingPeriod.Start.LocalTime)));
         }
 
-        // Outlook's global object id with an occurrence's date (year, month, day) in bytes 16 to
-        // 19, or zeros there for the series itself.
-        private static string OccurrenceId(string globalId, DateTime? occurrence)
+        // Outlook's global object id of a series: an occurrence's has its date in bytes 16 to 19,
+        // the series' has zeros there.
+        private static string SeriesId(string globalId)
         {
-            if (globalId == null || globalId.Length < 40) return globalId;
-            var date = occurrence.HasValue ? (occurrence.Value.Year << 16) | (occurrence.Value.Month << 8) | occurrence.Value.Day : 0;
-            return globalId.Substring(0, 32) + date.ToString("X8") + globalId.Substring(40);
+            return globalId == null || globalId.Length < 40 ? globalId : globalId.Substring(0, 32) + "00000000" + globalId.Substring(40);
         }
 
         private static bool SameSeries(string globalId, string otherGlobalId)
         {
-            return OccurrenceId(globalId, null) == OccurrenceId(otherGlobalId, null);
+            return SeriesId(globalId) == SeriesId(otherGlobalId);
         }
 
         // The original starts of a series' occurrences: the days from its first occurrence to the
