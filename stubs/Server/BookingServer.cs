@@ -284,7 +284,8 @@ namespace QuabeLio.Server
 
         // The meeting id, or a negative OutlookResponseCode; meeting is the one matched (the series
         // for an occurrence of it, also when that occurrence is deleted). An occurrence's global id
-        // is its series' with the occurrence's date in it.
+        // is its series' with the occurrence's date in it; a date that is none of the series'
+        // occurrences matches nothing.
         private int Match(AppointmentId id, out Meeting meeting)
         {
             meeting = null;
@@ -296,6 +297,7 @@ namespace QuabeLio.Server
             var matches = exact.Count > 0 ? exact : series;
             if (matches.Count == 0) return NotFound;
             if (matches.Count > 1) return Duplicate;
+            if (exact.Count == 0 && IsOccurrenceId(id) && !matches[0].Occurrences.Contains(id.Occurrence.Value)) return NotFound;
 
             meeting = matches[0];
             return exact.Count == 0 && meeting.DeletedOccurrences.Contains(id.Occurrence.Value) ? DeletedOccurrence : meeting.Id;
@@ -307,13 +309,14 @@ namespace QuabeLio.Server
             Match(id, out meeting);
             if (meeting == null) return;
 
-            if (id.Occurrence.HasValue && meeting.OccurrenceStart == null)
+            if (IsOccurrenceId(id) && meeting.OccurrenceStart == null)
             {
                 if (!meeting.DeletedOccurrences.Contains(id.Occurrence.Value)) meeting.DeletedOccurrences.Add(id.Occurrence.Value);
             }
             else
             {
-                _state.Meetings.Remove(meeting);
+                // A series goes with the meetings of its changed occurrences.
+                _state.Meetings.RemoveAll(m => m == meeting || meeting.OccurrenceStart == null && m.OccurrenceStart != null && SameSeries(m.GlobalAppointmentId, meeting.GlobalAppointmentId));
             }
         }
 
@@ -354,7 +357,7 @@ namespace QuabeLio.Server
                 if (exception == null) return;
                 if (exception.IsDeleted)
                 {
-                    meeting.DeletedOccurrences.Add(occurrence.Value);
+                    if (!meeting.DeletedOccurrences.Contains(occurrence.Value)) meeting.DeletedOccurrences.Add(occurrence.Value);
                     return;
                 }
                 meeting = Clone(meeting, appointment.Id);
@@ -363,7 +366,8 @@ namespace QuabeLio.Server
         }
 
         // Stores the appointment's effective subject, privacy, period and participants, moves the
-        // bookings with the period, and records the series' occurrences and deleted occurrences.
+        // bookings with the period, and records the series' occurrences; its changed and deleted
+        // occurrences are updated as when each is saved in its own window.
         private void Apply(Meeting meeting, AppointmentDescriptor appointment)
         {
             var id = appointment.Id;
@@ -393,12 +397,16 @@ namespace QuabeLio.Server
             if (meeting.OccurrenceStart == null && !appointment.IsOccurrence)
             {
                 meeting.Occurrences = appointment.Recurrence == null ? new List<DateTime>() : Occurrences(appointment.Recurrence, period.Start.LocalTime);
-            }
-            if (meeting.OccurrenceStart == null && appointment.Recurrence != null)
-            {
-                foreach (var deleted in (appointment.Recurrence.Exceptions ?? new AppointmentData[0]).Where(e => e.IsDeleted && e.OriginalStartTime != null))
+                foreach (var occurrence in (appointment.Recurrence?.Exceptions ?? new AppointmentData[0]).Where(e => e.OriginalStartTime != null))
                 {
-                    if (!meeting.DeletedOccurrences.Contains(deleted.OriginalStartTime.LocalTime)) meeting.DeletedOccurrences.Add(deleted.OriginalStartTime.LocalTime);
+                    var occurrenceId = new AppointmentId
+                    {
+                        ApplicationGuid = id.ApplicationGuid,
+                        EntryId = id.EntryId,
+                        GlobalAppointmentId = GlobalId(id.GlobalAppointmentId, occurrence.OriginalStartTime.LocalTime),
+                        OriginalOccurrenceStartTime = occurrence.OriginalStartTime
+                    };
+                    Update(new AppointmentDescriptor { Id = occurrenceId, Definition = definition, Recurrence = appointment.Recurrence, IsOccurrence = true });
                 }
             }
         }
@@ -436,7 +444,7 @@ namespace QuabeLio.Server
         // with its own id.
         private MeetingDescription Describe(Meeting meeting, AppointmentId id)
         {
-            var ofOccurrence = meeting.OccurrenceStart == null && id.Occurrence.HasValue && id.GlobalAppointmentId != SeriesId(id.GlobalAppointmentId);
+            var ofOccurrence = meeting.OccurrenceStart == null && IsOccurrenceId(id);
             var shift = ofOccurrence ? id.Occurrence.Value - meeting.MeetingPeriod.Start.LocalTime : TimeSpan.Zero;
             var booked = meeting.Bookings.Select(b => Shift(b, shift)).Select(b => new { Booking = b, Resource = _state.Resources.FirstOrDefault(r => r.Id == b.ResourceId) })
                 .Where(x => x.Resource != null).ToList();
@@ -480,16 +488,23 @@ namespace QuabeLio.Server
                 .SelectMany(o => meeting.Bookings.Select(b => Shift(b, o - meeting.MeetingPeriod.Start.LocalTime)));
         }
 
-        // Outlook's global object id of a series: an occurrence's has its date in bytes 16 to 19,
-        // the series' has zeros there.
-        private static string SeriesId(string globalId)
+        // Outlook's global object id: an occurrence's has its date (year, month, day) in bytes 16 to
+        // 19, its series' has zeros there.
+        private static string GlobalId(string globalId, DateTime? occurrence)
         {
-            return globalId == null || globalId.Length < 40 ? globalId : globalId.Substring(0, 32) + "00000000" + globalId.Substring(40);
+            var date = occurrence.HasValue ? (occurrence.Value.Year << 16) | (occurrence.Value.Month << 8) | occurrence.Value.Day : 0;
+            return globalId == null || globalId.Length < 40 ? globalId : globalId.Substring(0, 32) + date.ToString("X8") + globalId.Substring(40);
         }
 
         private static bool SameSeries(string globalId, string otherGlobalId)
         {
-            return SeriesId(globalId) == SeriesId(otherGlobalId);
+            return GlobalId(globalId, null) == GlobalId(otherGlobalId, null);
+        }
+
+        // An occurrence's id, by its global id; a series master's carries the series' start too.
+        private static bool IsOccurrenceId(AppointmentId id)
+        {
+            return id.Occurrence.HasValue && id.GlobalAppointmentId != GlobalId(id.GlobalAppointmentId, null);
         }
 
         // The original starts of a series' occurrences: the days from its first occurrence to the

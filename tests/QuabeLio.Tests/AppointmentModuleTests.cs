@@ -298,31 +298,63 @@ namespace QuabeLio.Tests
         {
             using (var harness = new AddInHarness(MoveMeeting101, mailbox: Mailbox(Meeting101Item())))
             {
-                var item = Find(harness, "Quarterly review");
-                item.Display();
-                WaitFor(item, "Edit Bookings");
-                var pattern = item.GetRecurrencePattern();
-                pattern.RecurrenceType = 0;
-                pattern.Occurrences = 3;
-                item.Subject = "Daily review";
-                item.Save();
-                item.Close(0);
-
+                var pattern = DailySeriesOf3(harness);
                 var second = pattern.GetOccurrence(Day.AddDays(1).AddHours(10));
-                AddInHarness.WaitFor(() => ServerMeeting(second, 1).Subject == "Daily review");
                 second.Display();
                 WaitFor(second, "Edit Bookings", Bookings("10:00 - 11:00", 1));
                 second.Start = Day.AddDays(1).AddHours(11);
                 Thread.Sleep(300);
                 second.Save();
                 WaitFor(second, "Edit Bookings", Bookings("11:00 - 12:00", 1));
-                Assert.Equal(Day.AddDays(1).AddHours(11), ServerMeeting(second, 1).MeetingPeriod.Start);
+                Assert.Equal(Day.AddDays(1).AddHours(11), ServerMeeting(1).MeetingPeriod.Start);
 
-                var third = pattern.GetOccurrence(Day.AddDays(2).AddHours(10));
-                var thirdId = OccurrenceId(third, 2);
-                third.Delete();
-                AddInHarness.WaitFor(() => IoC.Resolve<ITallerelHttpSession>().GetMeetingIdByOutlookAppointmentId(thirdId) == -511);
+                pattern.GetOccurrence(Day.AddDays(2).AddHours(10)).Delete();
+                AddInHarness.WaitFor(() => IoC.Resolve<ITallerelHttpSession>().GetMeetingIdByOutlookAppointmentId(OccurrenceId(2)) == -511);
             }
+        }
+
+        /// <summary>
+        /// The booked daily series of 3: its second occurrence moved in the calendar, then the whole
+        /// series deleted there. A day past the series is no occurrence of it.
+        /// </summary>
+        [Fact]
+        public void BookedSeriesOccurrenceMovedInTheCalendarThenTheSeriesDeletedReachTheServer()
+        {
+            using (var harness = new AddInHarness(MoveMeeting101, mailbox: Mailbox(Meeting101Item())))
+            {
+                var session = IoC.Resolve<ITallerelHttpSession>();
+                var pattern = DailySeriesOf3(harness);
+                var second = pattern.GetOccurrence(Day.AddDays(1).AddHours(10));
+                second.Start = second.Start.AddHours(1);
+                second.Save();
+                AddInHarness.WaitFor(() => ServerMeeting(1).MeetingPeriod.Start == Day.AddDays(1).AddHours(11));
+                Assert.Equal(new[] { "11:00 - 12:00", "11:00 - 12:00" }, ServerMeeting(1).BookingInfo.Select(b => b.BookingPeriod.Substring(11)));
+                Assert.Equal(Day.AddDays(2).AddHours(10), ServerMeeting(2).MeetingPeriod.Start);
+                Assert.Equal(-1, session.GetMeetingIdByOutlookAppointmentId(OccurrenceId(3)));
+
+                Find(harness, "Daily review").Delete();
+                AddInHarness.WaitFor(() => session.GetMeetingIdByOutlookAppointmentId(new AppointmentId { GlobalAppointmentId = Meeting101 }) == -1);
+                Assert.All(new[] { 0, 1, 2 }, days => Assert.Equal(-1, session.GetMeetingIdByOutlookAppointmentId(OccurrenceId(days))));
+            }
+        }
+
+        /// <summary>
+        /// Meeting 101 made a daily series of 3 and renamed in its inspector, saved and closed, once
+        /// the server has the series; its pattern.
+        /// </summary>
+        private static RecurrencePattern DailySeriesOf3(AddInHarness harness)
+        {
+            var item = Find(harness, "Quarterly review");
+            item.Display();
+            WaitFor(item, "Edit Bookings");
+            var pattern = item.GetRecurrencePattern();
+            pattern.RecurrenceType = 0;
+            pattern.Occurrences = 3;
+            item.Subject = "Daily review";
+            item.Save();
+            item.Close(0);
+            AddInHarness.WaitFor(() => ServerMeeting(1)?.Subject == "Daily review");
+            return pattern;
         }
 
         private static AppointmentItem New(AddInHarness harness, DateTime start)
@@ -399,18 +431,21 @@ namespace QuabeLio.Tests
             return "Room Alder" + Environment.NewLine + "(" + day + times + ") " + Environment.NewLine + "Projector" + Environment.NewLine + "(" + day + times + ") ";
         }
 
-        private static Tallerel.Interchange.MeetingDescription ServerMeeting(AppointmentItem occurrence = null, int days = 0)
+        private static Tallerel.Interchange.MeetingDescription ServerMeeting(int? days = null)
         {
-            var id = occurrence == null ? new AppointmentId { GlobalAppointmentId = Meeting101 } : OccurrenceId(occurrence, days);
+            var id = days == null ? new AppointmentId { GlobalAppointmentId = Meeting101 } : OccurrenceId(days.Value);
             return IoC.Resolve<ITallerelHttpSession>().GetMeetingInfoByOutlookAppointmentId(id);
         }
 
         /// <summary>
-        /// The id of meeting 101's occurrence on the day that many days after its first.
+        /// The id of meeting 101's occurrence on the day that many days after its first, as Outlook
+        /// gives it: the series' global id with that date in bytes 16 to 19.
         /// </summary>
-        private static AppointmentId OccurrenceId(AppointmentItem occurrence, int days)
+        private static AppointmentId OccurrenceId(int days)
         {
-            return new AppointmentId { GlobalAppointmentId = occurrence.GlobalAppointmentID, OriginalOccurrenceStartTime = Day.AddDays(days).AddHours(10).InLocalTimeZone() };
+            var day = Day.AddDays(days);
+            var date = ((day.Year << 16) | (day.Month << 8) | day.Day).ToString("X8");
+            return new AppointmentId { GlobalAppointmentId = Meeting101.Substring(0, 32) + date + Meeting101.Substring(40), OriginalOccurrenceStartTime = day.AddHours(10).InLocalTimeZone() };
         }
 
         private static void MoveMeeting101(JObject seed)
