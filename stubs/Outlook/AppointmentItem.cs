@@ -299,8 +299,8 @@ namespace OutlookStandIn
             return _data.Pattern;
         }
 
-        /// <summary>As Outlook's recurrence dialog: the pattern chosen (ending after a count, else on a date) reaches the item as one change.</summary>
-        internal void ApplyRecurrence(int type, int occurrences, DateTime endDate)
+        /// <summary>As Outlook's recurrence dialog: the pattern chosen (ending after a count, else on a date, else never) reaches the item as one change.</summary>
+        internal void ApplyRecurrence(int type, int occurrences, DateTime? endDate)
         {
             Update(d =>
             {

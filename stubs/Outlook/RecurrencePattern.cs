@@ -148,14 +148,17 @@ namespace OutlookStandIn
             }
         }
 
-        /// <summary>A pattern of this type from the master's start, ending after a count, else on a date.</summary>
-        internal void Define(int type, int occurrences, DateTime endDate)
+        /// <summary>Whether the series ends after a count of occurrences (else on a date, or never).</summary>
+        internal bool EndsByCount { get { return _endByCount; } }
+
+        /// <summary>A pattern of this type from the master's start, ending after a count, else on a date, else never.</summary>
+        internal void Define(int type, int occurrences, DateTime? endDate)
         {
             SetDefaults(type);
             _occurrences = occurrences;
             _endByCount = occurrences > 0;
-            _endDate = endDate.Date;
-            _noEndDate = false;
+            _endDate = endDate.GetValueOrDefault().Date;
+            _noEndDate = !_endByCount && endDate == null;
         }
 
         /// <summary>The fields Outlook gives a pattern of this type from the master's start.</summary>

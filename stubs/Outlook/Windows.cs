@@ -312,7 +312,8 @@ namespace OutlookStandIn
         private readonly ListBox _attendees = new ListBox { Width = 240, Height = 60, DisplayMember = "Name" };
         private readonly ListBox _resources = new ListBox { Width = 240, Height = 60, DisplayMember = "Name" };
         private readonly ComboBox _recurrence = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 90 };
-        private readonly NumericUpDown _count = new NumericUpDown { Maximum = 999, Width = 60 };
+        private readonly ComboBox _ending = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 100 };
+        private readonly NumericUpDown _count = new NumericUpDown { Minimum = 1, Maximum = 999, Width = 60 };
         private bool _closing, _refreshing;
 
         internal InspectorForm(Inspector inspector)
@@ -329,7 +330,9 @@ namespace OutlookStandIn
             Row(fields, "Attendees", Flow(_attendees, _attendee, Button("Add", () => AddRecipient(_attendee, 1)), Button("Remove", () => RemoveRecipient(_attendees))));
             Row(fields, "Resources", Flow(_resources, _resource, Button("Add", () => AddRecipient(_resource, 3)), Button("Remove", () => RemoveRecipient(_resources))));
             _recurrence.Items.AddRange(new object[] { "None", "Daily", "Weekly" });
-            Row(fields, "Recurrence", Flow(_recurrence, Caption("count"), _count, Caption("or until"), _until, Button("Apply", ApplyRecurrence)));
+            _ending.Items.AddRange(new object[] { "No end date", "End after", "End by" });
+            _ending.SelectedIndex = 1;
+            Row(fields, "Recurrence", Flow(_recurrence, _ending, _count, _until, Button("Apply", ApplyRecurrence)));
             var buttons = Flow(Button("Save", () => { Commit(); _item.Save(); }), Button("Send", () => { Commit(); _item.Send(); }),
                 Button("Cancel meeting", () => { _item.MeetingStatus = 5; _item.Send(); }), Button("Close", () => { Commit(); _inspector.Close(2); }));
             buttons.Dock = DockStyle.Bottom;
@@ -435,7 +438,7 @@ namespace OutlookStandIn
             Fill(_attendees, recipients.Where(r => r.Type != 3));
             Fill(_resources, recipients.Where(r => r.Type == 3));
             var state = _item.RecurrenceState;
-            _recurrence.Enabled = _count.Enabled = _until.Enabled = state < 2;
+            _recurrence.Enabled = _ending.Enabled = _count.Enabled = _until.Enabled = state < 2;
             if (state != 1)
             {
                 _recurrence.SelectedIndex = 0;
@@ -443,7 +446,8 @@ namespace OutlookStandIn
             }
             var pattern = _item.GetRecurrencePattern();
             _recurrence.SelectedIndex = pattern.RecurrenceType < 2 ? pattern.RecurrenceType + 1 : -1;
-            _count.Value = Math.Min(999, pattern.Occurrences);
+            _ending.SelectedIndex = pattern.NoEndDate ? 0 : pattern.EndsByCount ? 1 : 2;
+            _count.Value = Math.Max(1, Math.Min(999, pattern.Occurrences));
             _until.Value = pattern.PatternEndDate;
         }
 
@@ -475,7 +479,9 @@ namespace OutlookStandIn
             Commit();
             if (_recurrence.SelectedIndex == 0) _item.ClearRecurrencePattern();
             if (_recurrence.SelectedIndex <= 0) return;
-            _item.ApplyRecurrence(_recurrence.SelectedIndex - 1, (int)_count.Value, _until.Value);
+            // As Outlook's recurrence dialog, which refuses an end before the start.
+            if (_ending.SelectedIndex == 2 && _until.Value.Date < _item.Start.Date) throw new InvalidOperationException("The end date you entered occurs before the start date.");
+            _item.ApplyRecurrence(_recurrence.SelectedIndex - 1, _ending.SelectedIndex == 1 ? (int)_count.Value : 0, _ending.SelectedIndex == 2 ? _until.Value : (DateTime?)null);
         }
     }
 }
