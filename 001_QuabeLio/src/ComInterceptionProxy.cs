@@ -85,7 +85,7 @@ namespace QuabeLio
 
             if (typeToProxy != MarshalExt.ComObjectType)
             {
-                var result = fromType.IsA(typeToProxy);
+                var result = typeToProxy.IsA(fromType);
                 return result;
             }
 

@@ -171,7 +171,8 @@ namespace QuabeLio
         private static string CreateUrlCookiePart(Cookie cookie, bool useSSL)
         {
             var httpS = useSSL ? "https" : "http";
-            return httpS + @"://" + cookie.Domain;
+            // A domain cookie's leading dot is no part of a host name.
+            return httpS + @"://" + cookie.Domain.TrimStart('.');
         }
 
         private static string CreateCookieData(Cookie cookie)
@@ -190,11 +191,11 @@ namespace QuabeLio
         /// <summary>
         /// Rewrites the RFC1123 date to use dashes around the month. For example, "Tue, 05 Mar 2024
         /// 10:00:00 GMT" becomes "Tue, 05-Mar-2024 10:00:00 GMT". The month name comes from the
-        /// en-US culture so that it matches the "R" output. DateTime.Kind is not converted, so a
-        /// local time is labelled GMT unchanged.
+        /// en-US culture so that it matches the "R" output. A local time is converted to GMT first.
         /// </summary>
         private static string GetExpiresCookieData(DateTime date)
         {
+            date = date.ToUniversalTime();
             var monthEnglish = date.ToString("MMM", CultureInfo.GetCultureInfo("en-US"));
             return date.ToString("R", CultureInfo.GetCultureInfo("en-US")).Replace(" " + monthEnglish + " ", "-" + monthEnglish + "-");
         }

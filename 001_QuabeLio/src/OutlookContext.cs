@@ -400,9 +400,9 @@ namespace QuabeLio
             {
                 lock (this)
                 {
-                    // The enumerator is returned after the lock is released. An Add or Close
-                    // during enumeration throws InvalidOperationException.
-                    return _items.Values.GetEnumerator();
+                    // Enumerates a copy taken under the lock, so an Add or Close during enumeration
+                    // does not disturb it.
+                    return _items.Values.ToList().GetEnumerator();
                 }
             }
 

@@ -89,7 +89,7 @@ namespace QuabeLio
                 bool patternsDiffer = newRecurrencePattern == null && currentRecurrencePattern != null || // Removed
                                       newRecurrencePattern != null && !newRecurrencePattern.Equals(currentRecurrencePattern); // Created or updated
 
-                // if they differ, signal about the change, but don't update the current pattern. Still need to be able to confirm the change has been committed later.
+                // if they differ, signal about the change
                 if (patternsDiffer)
                 {
                     TestForRecurrencePatternChanges(currentRecurrencePattern, newRecurrencePattern);

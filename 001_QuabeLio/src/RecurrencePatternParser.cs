@@ -1078,7 +1078,8 @@ namespace QuabeLio
                         }
                     }
 
-                    if (date.AddDays(7).Month != date.Month)
+                    // A Sunday is the last one only when no Saturday follows it in the month.
+                    if (date.AddDays(6).Month != date.Month)
                     {
                         return 5;
                     }
@@ -1161,7 +1162,9 @@ namespace QuabeLio
 
                 int offSet = 0;
 
-                if (date.DayOfWeek == DayOfWeek.Saturday)
+                // In each 7 days counted from the 1st the Saturday comes first, unless the month
+                // starts on a Sunday.
+                if ((date.DayOfWeek == DayOfWeek.Saturday) != (new DateTime(date.Year, date.Month, 1).DayOfWeek == DayOfWeek.Sunday))
                 {
                     offSet++;
                 }
@@ -1170,9 +1173,9 @@ namespace QuabeLio
                     offSet += 2;
                 }
 
-                // Day 7 gives 1 + 2 = 3 for a Sunday. The index is taken from full weeks counted
-                // by the day number alone.
-                return (date.Day / 7) * 2 + offSet;
+                // Two weekend days fall in each full 7 days before the date's own; a Sunday the
+                // 7th of a month starting on a Monday gives 0 + 2 = 2.
+                return ((date.Day - 1) / 7) * 2 + offSet;
             }
 
             protected int CalculateWeeklyDistance(DateTime date1, DateTime date2)
@@ -1187,7 +1190,8 @@ namespace QuabeLio
 
             private DateTime GetWeekStartDate(DateTime dateTime)
             {
-                int daysDifferenceFromActualFirstDayOfWeek = GetWeekDayNumber(dateTime.DayOfWeek) - GetWeekDayNumber(Pattern.FirstDayOfWeek);
+                // Days back to the week's first day, 0 to 6, also when the week starts on a Sunday.
+                int daysDifferenceFromActualFirstDayOfWeek = (GetWeekDayNumber(dateTime.DayOfWeek) - GetWeekDayNumber(Pattern.FirstDayOfWeek) + 7) % 7;
                 return dateTime.AddDays(-daysDifferenceFromActualFirstDayOfWeek);
             }
 

@@ -82,9 +82,8 @@ namespace QuabeLio
 
         public override int GetHashCode()
         {
-            // Reference-based hash despite value Equals; snapshots must not be used as hashed
-            // keys.
-            return base.GetHashCode();
+            // Built from values Equals compares exactly, so equal snapshots hash alike.
+            return (int)RecurrenceType ^ DayOfMonth ^ (int)DayOfWeekMask ^ Duration ^ Instance ^ NumberOfOccurrences;
         }
     }
 }

@@ -21,16 +21,15 @@ namespace QuabeLio
         private IOutlookPopupMenu _realMenu;
 
         /// <summary>
-        /// Starts false, so the root builds its children on its first Loading only if cleared;
-        /// Clear sets it true.
+        /// Starts unset, so the root builds its children on its first Loading; after that only
+        /// when Clear has set it true.
         /// </summary>
-        private bool? _isCleared = false;
+        private bool? _isCleared;
 
         public LazyPopupMenu(IOutlookPopupMenu realMenu, Action<IOutlookPopupMenu> lazyBuilder)
         {
             _lazyBuilder = lazyBuilder;
-            // Runs before any stored values are set, so only the forced Visible and Enabled apply
-            // to a root.
+            // Runs before any stored values are set, so a root is shown and enabled.
             SetRealMenu(realMenu);
         }
 
@@ -157,10 +156,11 @@ namespace QuabeLio
             if (_name != null)
                 realMenu.Name = _name;
 
-            // Forced to true after replaying stored values, so a stored false for Visible or
-            // Enabled never takes effect.
-            realMenu.Visible = true;
-            realMenu.Enabled = true;
+            // Shown and enabled unless a value was stored for Visible or Enabled.
+            if (_visible == null)
+                realMenu.Visible = true;
+            if (_enabled == null)
+                realMenu.Enabled = true;
 
             realMenu.Loading += RealMenu_Loading;
         }

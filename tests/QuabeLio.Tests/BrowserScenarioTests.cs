@@ -68,6 +68,10 @@ namespace QuabeLio.Tests
                 var loginPage = Site("Booking.NET/Outlook.mvc/FormsLogin?distinguishedName=" + Tallerel.Utils.UrlEncoder.PathEncode(AnnDistinguishedName));
                 Assert.Equal(new[] { "GET " + loginPage }, browser.Navigations);
                 Assert.False(browser.IsBrowsing);
+                // Page script reaches the error handler alone; a blank page on the way shows no browsing.
+                Assert.Equal(new[] { "errorHandler" }, ((IReflect)browser.ObjectForScripting).GetMethods(BindingFlags.Public | BindingFlags.Instance).Select(m => m.Name));
+                browser.Load("about:blank");
+                Assert.False(browser.IsBrowsing);
                 browser.Load(loginPage);
                 Assert.False(scenario.IsCompleted);
                 Assert.True(browser.IsBrowsing);

@@ -65,6 +65,18 @@ namespace QuabeLio.Tests
             }
         }
 
+        [Fact]
+        public void ANewItemsIdEqualsItsSavedIdFromEitherSideAndCountsOnceInHashedSets()
+        {
+            var guid = Guid.NewGuid();
+            var unsaved = new AppointmentId { ApplicationGuid = guid };
+            var saved = new AppointmentId { ApplicationGuid = guid, GlobalAppointmentId = "040000008200E000AA" };
+
+            Assert.True(unsaved.Equals(saved) && saved.Equals(unsaved));
+            Assert.Single(new HashSet<AppointmentId> { unsaved, saved });
+            Assert.NotEqual(saved, new AppointmentId { ApplicationGuid = guid, GlobalAppointmentId = "040000008200E000BB" });
+        }
+
         internal class TestAddIn : IOutlookAddIn
         {
             public OutlookProfile CurrentProfile

@@ -34,6 +34,21 @@ namespace QuabeLio.Tests
             menu.Dispose();
         }
 
+        [Fact]
+        public void ItemsAddedBeforeTheFirstOpenAppearWithTheirStoredState()
+        {
+            var realMenu = new RecordingPopupMenu();
+            var menu = new LazyPopupMenu(realMenu, null);
+            var rooms = menu.AddSubMenu("Rooms");
+            rooms.Visible = false;
+            rooms.Enabled = false;
+            menu.AddMenuItem("other-1", "Projector");
+
+            realMenu.Open();
+            Assert.Equal(new[] { "Rooms", "other-1" }, realMenu.Items);
+            Assert.False(realMenu.SubMenus[0].Visible || realMenu.SubMenus[0].Enabled);
+        }
+
         private class RecordingItem : IOutlookPopupMenuItem
         {
             public event EventHandler Click;

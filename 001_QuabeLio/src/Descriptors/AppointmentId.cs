@@ -3,8 +3,8 @@ using System;
 namespace QuabeLio.Descriptors
 {
     /// <summary>
-    /// Identity of an item or one occurrence of it; equality and hashing key on GlobalAppointmentId
-    /// when set, else on ApplicationGuid, plus the occurrence start.
+    /// Identity of an item or one occurrence of it; equality keys on GlobalAppointmentId when both
+    /// ids have one, else on ApplicationGuid, plus the occurrence start.
     /// </summary>
     [Serializable]
     public class AppointmentId : IEquatable<AppointmentId>, IComparable<AppointmentId>
@@ -38,9 +38,9 @@ namespace QuabeLio.Descriptors
             if (other == null)
                 return false;
 
-            // Only this side's GlobalAppointmentId picks the key, so an id with and one without a
-            // global id are compared by one rule; EntryId never takes part.
-            if (string.IsNullOrEmpty(GlobalAppointmentId)
+            // An id without a global id (a new item's) is compared to any other by the Guid, from
+            // either side; EntryId never takes part.
+            if (string.IsNullOrEmpty(GlobalAppointmentId) || string.IsNullOrEmpty(other.GlobalAppointmentId)
                     ? ApplicationGuid == other.ApplicationGuid
                     : GlobalAppointmentId == other.GlobalAppointmentId)
             {
@@ -52,12 +52,10 @@ namespace QuabeLio.Descriptors
 
         public override int GetHashCode()
         {
-            int result = string.IsNullOrEmpty(GlobalAppointmentId)
-                ? ApplicationGuid.GetHashCode()
-                : GlobalAppointmentId.GetHashCode();
+            // Neither key takes part, as an id may equal one id by its global id and another by
+            // its Guid; occurrences are told apart by their original start time.
+            int result = 0;
 
-            // Occurrences of one series share the key and are told apart by their original start
-            // time.
             if (OriginalOccurrenceStartTime != null)
                 result ^= OriginalOccurrenceStartTime.GetHashCode();
 

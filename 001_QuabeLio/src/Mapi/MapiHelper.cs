@@ -83,8 +83,7 @@ namespace QuabeLio.Mapi
 
         public BinaryPropertyValue GetProperty(object mapiObject, BinaryPropTag propertyTag)
         {
-            var rawValue = GetRawProperty<SPropBinaryValue>(mapiObject, propertyTag.PropertyCode);
-            return propertyTag.ConvertRawValue(rawValue);
+            return GetRawProperty<SPropBinaryValue, BinaryPropertyValue>(mapiObject, propertyTag.PropertyCode, propertyTag.ConvertRawValue);
         }
 
         public TReturn GetProperty<TReturn>(OutlookAppointmentItem appointment, SPropValuePropTag<TReturn> propertyTag)
@@ -97,8 +96,7 @@ namespace QuabeLio.Mapi
 
         public TReturn GetProperty<TReturn>(object mapiObject, SPropValuePropTag<TReturn> propertyTag)
         {
-            var rawValue = GetRawProperty<SPropValue>(mapiObject, propertyTag.PropertyCode);
-            return propertyTag.ConvertRawValue(rawValue);
+            return GetRawProperty<SPropValue, TReturn>(mapiObject, propertyTag.PropertyCode, propertyTag.ConvertRawValue);
         }
 
         /// <summary>
@@ -130,11 +128,11 @@ namespace QuabeLio.Mapi
         }
 
         /// <summary>
-        /// Returns default(T) when the object is null, the interface is missing, the property is
-        /// absent or any exception occurs. So a zero or empty result cannot be told apart from a
-        /// missing property.
+        /// Returns default(T), converted, when the object is null, the interface is missing, the
+        /// property is absent or any exception occurs. So a zero or empty result cannot be told
+        /// apart from a missing property.
         /// </summary>
-        private T GetRawProperty<T>(object mapiObject, uint propertyTag) where T : struct
+        private TReturn GetRawProperty<T, TReturn>(object mapiObject, uint propertyTag, Func<T, TReturn> convert) where T : struct
         {
             IntPtr unknown = NULL;
             IntPtr mapiProp = NULL;
@@ -144,7 +142,7 @@ namespace QuabeLio.Mapi
             if (mapiObject == null)
             {
                 Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_585, "MAPIObject was null");
-                return default(T);
+                return convert(default(T));
             }
 
             try
@@ -161,31 +159,31 @@ namespace QuabeLio.Mapi
                 var iid = new Guid(IID_IMAPIProp);
                 if (Marshal.QueryInterface(unknown, ref iid, out mapiProp) != S_OK)
                 {
-                    return default(T);
+                    return convert(default(T));
                 }
 
                 if (mapiProp == NULL)
                 {
-                    return default(T);
+                    return convert(default(T));
                 }
 
-                // The result is a MAPI-allocated SPropValue. It is copied to a managed struct
-                // before the finally block frees it with MAPIFreeBuffer.
+                // The result is a MAPI-allocated SPropValue. It is copied and converted to a
+                // managed value before the finally block frees it with MAPIFreeBuffer.
                 HrGetOneProp(mapiProp, propertyTag, out propValue);
                 if (propValue == NULL)
                 {
-                    return default(T);
+                    return convert(default(T));
                 }
 
                 // Only the fixed-size struct is copied. For binary and string8 values the struct
-                // holds a pointer into the buffer that is freed below, so the converter reads
-                // memory after it has been freed.
-                return (T)Marshal.PtrToStructure(propValue, typeof(T));
+                // holds a pointer into the buffer that is freed below, so it is converted here,
+                // while the buffer is still allocated.
+                return convert((T)Marshal.PtrToStructure(propValue, typeof(T)));
             }
             catch (Exception ex)
             {
                 Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_586, "Exception occurred in GetRawProperty", ex);
-                return default(T);
+                return convert(default(T));
             }
             finally
             {

@@ -140,12 +140,12 @@ namespace QuabeLio.Web
         }
 
         /// <summary>
-        /// Every public method, including inherited ones such as ToString, becomes callable from
-        /// page script. A name added again replaces the earlier one.
+        /// The public methods the object's class declares become callable from page script;
+        /// inherited ones such as GetType are not. A name added again replaces the earlier one.
         /// </summary>
         public void ExposeObjectForScripting(object objectForScripting)
         {
-            foreach (var method in objectForScripting.GetType().GetMethods())
+            foreach (var method in objectForScripting.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
             {
                 _webBrowserExternal.AddMethod(method.Name, new MethodInvoker(objectForScripting, method));
             }
@@ -458,15 +458,12 @@ namespace QuabeLio.Web
                 return;
             }
             
-            // Without a login interaction the same step simply runs again, which can repeat
-            // indefinitely if login keeps being required.
-            if (e.LoginRequired)
+            // A login is run before the step is tried again; without a login interaction the step
+            // fails, as retrying it would only ask for the login again.
+            BrowserInteraction loginInteraction = e.LoginRequired ? this.GetLoginInteraction() : null;
+            if (loginInteraction != null)
             {
-                BrowserInteraction loginInteraction = this.GetLoginInteraction();
-                if (loginInteraction != null)
-                {
-                    _interactions.Insert(0, loginInteraction);
-                }
+                _interactions.Insert(0, loginInteraction);
 
                 ExecuteNextInteraction();
             }
@@ -479,7 +476,8 @@ namespace QuabeLio.Web
 
         /// <summary>
         /// Runs on every document load, including those during scripted steps, so a step may end
-        /// the scenario early if its page passes IsScenarioCompleted.
+        /// the scenario early if its page passes IsScenarioCompleted. Any other page shows browsing
+        /// again only once no scripted step is left.
         /// </summary>
         private void browser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
@@ -495,7 +493,7 @@ namespace QuabeLio.Web
                     ScenarioCompleted(this, EventArgs.Empty);
                 }
             }
-            else
+            else if (_interactions.Count == 0)
             {
                 this.Browser.IsBrowsing = true;
             }

@@ -89,7 +89,8 @@ namespace SyreTor.Outlook
                     // (see GetSelectedDay).
                     var daySelect = GetSelectedDay(pattern.DayOfWeekMask);
 
-                    return new YearlyNthRecurrencePattern((IntervalPeriod)instance2, daySelect, pattern.MonthOfYear, pattern.Interval);
+                    // Interval is in months here too, as for the yearly type: 12 gives every year.
+                    return new YearlyNthRecurrencePattern((IntervalPeriod)instance2, daySelect, pattern.MonthOfYear, pattern.Interval / 12);
 
 
                 case RecurrenceType.RecursYearly:
@@ -103,7 +104,7 @@ namespace SyreTor.Outlook
                         throw new ArgumentException();
                     }
 
-                    if (pattern.Interval < 1 && pattern.Interval % 12 != 0)
+                    if (pattern.Interval < 1 || pattern.Interval % 12 != 0)
                     {
                         throw new ArgumentException();
                     }
@@ -238,7 +239,7 @@ namespace SyreTor.Outlook
             if (!IsOccurrenceException(descriptor) || descriptor.IsDeleted) return false;
 
             var participants = descriptor.Participants ?? new ParticipantDescriptor[0];
-            var original = descriptor.Definition.Participants ?? new ParticipantDescriptor[1];
+            var original = descriptor.Definition.Participants ?? new ParticipantDescriptor[0];
 
             return !AreSameParticipantsAs(participants, original);
         }

@@ -45,7 +45,7 @@ namespace Tallerel.IO
                 foreach (var entry in archive.Entries)
                 {
                     var path = Path.GetFullPath(Path.Combine(root, entry.FullName));
-                    if (!path.StartsWith(root))
+                    if (!path.StartsWith(root + Path.DirectorySeparatorChar))
                     {
                         throw new InvalidDataException("The archive entry lies outside the target folder: " + entry.FullName);
                     }

@@ -158,12 +158,12 @@ namespace Tallerel.Interchange
                     return -1;
 
                 // For the last weekend day, a Saturday followed by a Sunday in the same month is
-                // not last; the Sunday is.
+                // not last; the Sunday is, unless a Saturday follows it in the month.
                 if (Pattern.Instance == 5) {
                     if (date.DayOfWeek == System.DayOfWeek.Saturday && (date.AddDays(1d).Month == date.Month))
                         return -1;
 
-                    if (date.AddDays(7d).Month != date.Month)
+                    if (date.AddDays(6d).Month != date.Month)
                         return 5;
                 }
 
@@ -261,7 +261,8 @@ namespace Tallerel.Interchange
             }
 
             private System.DateTime GetWeekStartDate(System.DateTime dateTime) {
-                int dayOfWeekOffset = (GetWeekDayNumber(dateTime.DayOfWeek) - GetWeekDayNumber(FirstDayOfWeek));
+                // Days back to the week's first day, 0 to 6, also when the week starts on a Sunday.
+                int dayOfWeekOffset = (GetWeekDayNumber(dateTime.DayOfWeek) - GetWeekDayNumber(FirstDayOfWeek) + 7) % 7;
                 return dateTime.AddDays(-dayOfWeekOffset);
             }
 
@@ -444,8 +445,8 @@ namespace Tallerel.Interchange
                 if ((dateTime.Month != Pattern.MonthOfYear))
                     return false;
 
-                // Unlike the yearly type, this counts calendar years against Interval.
-                if ((dateTime.Year - PatternStartDateAndTime.Year) % Pattern.Interval != 0)
+                // As in the yearly type, Interval is counted in months.
+                if ((CalculateMonthlyDistance(PatternStartDateAndTime, dateTime) % Pattern.Interval) != 0)
                     return false;
 
                 if ((CalculateInstanceFromDate(dateTime) == Pattern.Instance))
