@@ -65,12 +65,18 @@ namespace QuabeLio.Tests
         [Fact]
         public void BookedMeetingShowsEditBookingsAndTheLocationTagAndSavedChangesReachTheServer()
         {
-            using (var harness = new AddInHarness(MoveMeeting101, mailbox: Mailbox(Meeting101Item())))
+            // The server gives the meeting's subject with its prefix.
+            Action<JObject> prefixed = seed => { MoveMeeting101(seed); seed["Meetings"][0]["Subject"] = "[Outlook] Quarterly review"; };
+            using (var harness = new AddInHarness(prefixed, mailbox: Mailbox(Meeting101Item())))
             {
                 var item = Find(harness, "Quarterly review");
                 item.Display();
                 WaitFor(item, "Edit Bookings");
                 Assert.Equal(Bookings("10:00 - 11:00"), Control(item, 2).TooltipText);
+                // Saved with only its location tag, it sends nothing.
+                item.Save();
+                Thread.Sleep(1000);
+                Assert.Equal("[Outlook] Quarterly review", ServerMeeting().Subject);
                 AddInHarness.WaitFor(() => item.Location == "[Headquarters]");
 
                 item.Subject = "Annual review";
@@ -187,13 +193,19 @@ namespace QuabeLio.Tests
                 endless.Display();
                 WaitFor(endless, "Add Bookings");
                 endless.GetRecurrencePattern();
+                // Made a series while its toolbar still loads.
+                var endlessAtOnce = New(harness, Day.AddHours(9));
+                endlessAtOnce.Display();
+                Assert.Equal("Please wait...", Control(endlessAtOnce, 1).Caption);
+                endlessAtOnce.GetRecurrencePattern();
 
                 var reasons = new Dictionary<AppointmentItem, string>
                 {
                     { New(harness, DateTime.Now.AddDays(-1)), "Bookings cannot be made for appointments in the past." },
                     { Find(harness, "Read only"), "You do not have permission to modify this appointment in Outlook." },
                     { Find(harness, "Invitation"), "This appointment is a meeting invitation. Only the organizer can book resources for it." },
-                    { endless, "Recurrences without an end date are not supported." }
+                    { endless, "Recurrences without an end date are not supported." },
+                    { endlessAtOnce, "Recurrences without an end date are not supported." }
                 };
                 foreach (var reason in reasons)
                 {

@@ -103,11 +103,10 @@ namespace QuabeLio.Booking
         private string ParseTallerelSubject(string subject)
         {
             subject = subject ?? "";
-            // Any subject with this prefix is treated as having no user subject, so "[Outlook]
-            // Team" compares as "".
+            // The prefix is dropped, so "[Outlook] Team" compares as "Team".
             if (subject.StartsWith("[Outlook] "))
             {
-                return "";
+                return subject.Substring("[Outlook] ".Length);
             }
             return subject;
         }
@@ -138,7 +137,7 @@ namespace QuabeLio.Booking
 
         public bool IsRecurring
         {
-            get { return RecurrenceInfo != null; }
+            get { return RecurrenceInfo != null && RecurrenceInfo.IsRecurring; }
         }
 
 

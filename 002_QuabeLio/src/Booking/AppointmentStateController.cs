@@ -303,8 +303,9 @@ namespace QuabeLio.Booking
             var newAppointmentPeriod = appointment.CurrentAppointmentPeriod;
 
             // Compares against the state produced by the recurrence transition. A reschedule
-            // transition follows only when the period actually differs.
-            if (CurrentState.AppointmentPeriod != newAppointmentPeriod)
+            // transition follows only when the period actually differs; before Initiate there is
+            // no state yet, and the recurrence transition is queued alone.
+            if (CurrentState != null && CurrentState.AppointmentPeriod != newAppointmentPeriod)
             {
                 Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_298, "Event -> [Rescheduled via recurrence change]: '" + appointment.CurrentAppointmentPeriod.ToTimeString() + "' (" + appointment + ")");
 

@@ -59,8 +59,7 @@ namespace QuabeLio.Booking
 			for (var index = 1; index <= participants.Count; index++)
 			{
 				var participant = participants[index - 1];
-				var resource = coexistedExchangeResources.FirstOrDefault(x => x.HasExchangeAddress(participant.ExchangeAddress ?? "") || x.IsExchangeAlias(participant.SmtpAddress ?? "")
-					|| string.Equals(x.ExchangeEmailAddress, participant.SmtpAddress, StringComparison.OrdinalIgnoreCase));
+				var resource = coexistedExchangeResources.FirstOrDefault(x => x.HasExchangeAddress(participant.ExchangeAddress ?? "") || x.HasExchangeAddress(participant.SmtpAddress ?? ""));
 				if (resource != null)
 				{
 					invited.Add(new KeyValuePair<int, ResourceDescription>(index, resource));

@@ -46,12 +46,11 @@ namespace QuabeLio.Booking
                     var addLocationToMenu = locations.Count > 1 && resources.Count(r => r.ResourceType == "Rooms" && r.LocationId == location.Id) > 0 ? addToMenu.AddSubMenu(location.Name) : addToMenu;
                     AddResourcesToLocationMenu(resources.Where(r => r.ResourceType == "Rooms").ToList(), location.Id, addLocationToMenu);
                 }
-                var enabled = resources.Any(r => r.ResourceType == "Rooms");
-                // Set inside the loop, so with no groups at all the menu keeps its earlier Enabled
-                // and Visible state.
-                menuBookRooms.Enabled = enabled;
-                menuBookRooms.Visible = enabled;
             }
+            var enabled = resources.Any(r => r.ResourceType == "Rooms");
+            // Set after the loop, so with no groups at all the menu is hidden and disabled too.
+            menuBookRooms.Enabled = enabled;
+            menuBookRooms.Visible = enabled;
             stopwatch.Stop();
             Log.Info(OutlookServiceLogEvents.QuickBookingRenderedPopulatedControls, "Populated controls.", new { Milliseconds = stopwatch.ElapsedMilliseconds });
         }
@@ -78,10 +77,10 @@ namespace QuabeLio.Booking
                     var addLocationToMenu = locations.Count > 1 && resources.Count(r => r.ResourceType == "Other" && r.LocationId == location.Id) > 0 ? addToMenu.AddSubMenu(location.Name) : addToMenu;
                     AddResourcesToLocationMenu(resources.Where(r => r.ResourceType == "Other").ToList(), location.Id, addLocationToMenu);
                 }
-                var enabled = resources.Any(r => r.ResourceType == "Other");
-                menuBookOther.Enabled = enabled;
-                menuBookOther.Visible = enabled;
             }
+            var enabled = resources.Any(r => r.ResourceType == "Other");
+            menuBookOther.Enabled = enabled;
+            menuBookOther.Visible = enabled;
             stopwatch.Stop();
             Log.Info(OutlookServiceLogEvents.QuickBookingRenderedPopulatedControls, "Populated controls.", new { Milliseconds = stopwatch.ElapsedMilliseconds });
         }

@@ -342,11 +342,17 @@ namespace QuabeLio.Calendar
                 // Handlers run on either side of the service call, so subscribers can tell when
                 // CurrentlyProcessing is set.
                 SafeInvokeEventHandler(PerformingSyncRequest, eventArgs);
-                _synchronizationService.SynchronizeWith(syncRequest);
-                // CurrentlyProcessing is cleared only if SynchronizeWith returns; if it throws,
-                // the id stays set and PerformedSyncRequest is not raised.
-                CurrentlyProcessing = null;
-                SafeInvokeEventHandler(PerformedSyncRequest, eventArgs);
+                try
+                {
+                    _synchronizationService.SynchronizeWith(syncRequest);
+                }
+                finally
+                {
+                    // Also when SynchronizeWith throws, the id is cleared and PerformedSyncRequest
+                    // raised.
+                    CurrentlyProcessing = null;
+                    SafeInvokeEventHandler(PerformedSyncRequest, eventArgs);
+                }
 
                 w.Stop();
                 Log.Info(OutlookServiceLogEvents.CalendarSync, "Performed Sync Request", new { w.ElapsedMilliseconds, syncRequest = syncRequest.ToString() });

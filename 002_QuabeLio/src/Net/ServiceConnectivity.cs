@@ -95,9 +95,10 @@ namespace QuabeLio.Net
             var serverReponse = ConnectUsingDefaultWindowsCredential();
 
             // Stored credentials are tried only after Windows credentials are rejected with an
-            // unauthorized response.
+            // unauthorized response, which is closed, as is each rejected one below.
             if (serverReponse.IsUnauthorized())
             {
+                serverReponse.Close();
                 serverReponse = ConnectUsingStoredCredential();
             }
 
@@ -107,6 +108,7 @@ namespace QuabeLio.Net
             // with the previous attempt.
             while (serverReponse.IsUnauthorized())
             {
+                serverReponse.Close();
                 askedCredentials = AskForCredentials(askedCredentials);
                 if (askedCredentials == null) return false;
 

@@ -33,16 +33,16 @@ namespace QuabeLio.Booking.AppointmentStates
             AppointmentState nextState;
             if (RecurrenceInfo.IsRecurring)
             {
-                // Uses the meeting description held here, not the one passed in.
+                // Takes the meeting description the save brought back.
                 if (AttachedToTallerel)
-                    nextState = new RecurringTallerelAppointmentState(TallerelMeeting, snapshot, RecurrenceInfo);
+                    nextState = new RecurringTallerelAppointmentState(updatedDescription, snapshot, RecurrenceInfo);
                 else
                     nextState = new RecurringNonTallerelAppointmentState(snapshot, RecurrenceInfo);
             }
             else
             {
                 if (AttachedToTallerel)
-                    nextState = new NonRecurringTallerelAppointmentState(TallerelMeeting, snapshot);
+                    nextState = new NonRecurringTallerelAppointmentState(updatedDescription, snapshot);
                 else
                     nextState = new NonRecurringNonTallerelAppointmentState(snapshot);
             }

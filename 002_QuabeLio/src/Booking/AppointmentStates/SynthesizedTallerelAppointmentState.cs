@@ -104,11 +104,10 @@ namespace QuabeLio.Booking.AppointmentStates
                 return TransitionTo(new SynthesizedTallerelAppointmentState(snapshot, context, RecurrenceInfo));
             }
 
-            // Built from the old snapshot, so the participant change is not carried into the new
-            // state.
+            // Built from the new snapshot, so the participant change is carried into the new state.
             var state = IsRecurring
-                ? (AppointmentState)new RecurringNonTallerelAppointmentState(Snapshot,RecurrenceInfo)
-                : new NonRecurringNonTallerelAppointmentState(Snapshot);
+                ? (AppointmentState)new RecurringNonTallerelAppointmentState(snapshot,RecurrenceInfo)
+                : new NonRecurringNonTallerelAppointmentState(snapshot);
             return TransitionTo(state);
         }
 

@@ -60,6 +60,10 @@ namespace Tallerel.Interchange
 			if (address.Equals(ExchangeDistinguishedName, StringComparison.OrdinalIgnoreCase))
 				return true;
 
+			//test the primary address
+			if (address.Equals(ExchangeEmailAddress, StringComparison.OrdinalIgnoreCase))
+				return true;
+
 			//is the address among the aliases?
 			if (IsExchangeAlias(address))
 				return true;
