@@ -1,5 +1,3 @@
-using QuabeLio.Descriptors;
-
 namespace QuabeLio.Calendar
 {
     /// <summary>
@@ -11,10 +9,5 @@ namespace QuabeLio.Calendar
         ItemRemoved,
         ItemAdded,
         ItemCopied
-    }
-
-    public interface ICalendarEventQueue
-    {
-        void Enqueue(CalendarEvent calendarEvent);
     }
 }

@@ -1,0 +1,7 @@
+namespace QuabeLio.Calendar
+{
+    public interface ICalendarEventQueue
+    {
+        void Enqueue(CalendarEvent calendarEvent);
+    }
+}
