@@ -1,5 +1,5 @@
 // A stand-in for the TinyIoC container (a third-party single-file library that no package
-// registry here serves), written from the add-in's calls in 002_QuabeLio/src/DependencyResolver.cs
+// registry here serves), written from the add-in's calls in src/DependencyResolver.cs
 // and Tallerel.InversionOfControl.BaseTinyIoCDependencyResolver. It offers only what they call.
 // Type registrations give a new instance per resolve unless AsSingleton() is called; factory
 // registrations call the factory per resolve; instance registrations return the instance.
