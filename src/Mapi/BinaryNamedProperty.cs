@@ -16,14 +16,14 @@ namespace QuabeLio.Mapi
 
 		#region NamedProperty{BinaryPropTag} abstract method implementations
 		/// <summary>
-		/// 258 is 0x0102, the binary type in the low word of a property tag, matching
+		/// PT_BINARY is 0x0102, the binary type in the low word of a property tag, matching
 		/// BinaryPropTag's "0102" suffix.
 		/// </summary>
 		public override uint PropType
 		{
 			get
 			{
-				return 258u;
+				return MapiHelper.PT_BINARY;
 			}
 		}
 		#endregion

@@ -16,13 +16,13 @@ namespace QuabeLio.Mapi
 
 		#region NamedProperty{LongPropTag} abstract method implementations
 		/// <summary>
-		/// 3 is 0x0003, the 32-bit integer type, matching LongPropTag's "0003" suffix.
+		/// PT_LONG is 0x0003, the 32-bit integer type, matching LongPropTag's "0003" suffix.
 		/// </summary>
 		public override uint PropType
 		{
 			get
 			{
-				return 3u;
+				return MapiHelper.PT_LONG;
 			}
 		}
 		#endregion

@@ -106,8 +106,8 @@ namespace QuabeLio.Run
 		private static int GetModulePriority(IAddInModule module)
 		{
 			var priorityAttribute = module.GetType().GetCustomAttributes(typeof(InitializationOrderAttribute), true).FirstOrDefault() as InitializationOrderAttribute;
-			// Modules without the attribute get priority 0, the same as NORMAL_PRIORITY.
-			return priorityAttribute != null ? priorityAttribute.Priority : 0;
+			// Modules without the attribute get NORMAL_PRIORITY.
+			return priorityAttribute != null ? priorityAttribute.Priority : InitializationOrderAttribute.NORMAL_PRIORITY;
 		}
 		#endregion
 	}
