@@ -65,8 +65,7 @@ namespace QuabeLio
 
         public override IntPtr GetCOMIUnknown(bool fIsMarshalled)
         {
-            var unknown = Marshal.GetIUnknownForObject(realComObject);
-            return unknown;
+            return Marshal.GetIUnknownForObject(realComObject);
         }
         public override ObjRef CreateObjRef(Type requestedType)
         {
@@ -85,8 +84,7 @@ namespace QuabeLio
 
             if (typeToProxy != MarshalExt.ComObjectType)
             {
-                var result = typeToProxy.IsA(fromType);
-                return result;
+                return typeToProxy.IsA(fromType);
             }
 
             if (knownSupportedInterfaces.Contains(fromType))
@@ -283,8 +281,7 @@ namespace QuabeLio
 
         internal int InternalReleaseComObject() // USE ONLY FOR INTERNAL RELEASING!
         {
-            var result = Marshal.ReleaseComObject(realComObject);
-            return result;
+            return Marshal.ReleaseComObject(realComObject);
         }
     }
 }

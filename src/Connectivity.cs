@@ -170,8 +170,7 @@ namespace QuabeLio
         {
             try
             {
-                var networkInterfaces = NetworkInterface.GetAllNetworkInterfaces().Count(ni => ni.OperationalStatus == OperationalStatus.Up);
-                return networkInterfaces;
+                return NetworkInterface.GetAllNetworkInterfaces().Count(ni => ni.OperationalStatus == OperationalStatus.Up);
             }
             catch (Exception ex)
             {

@@ -175,8 +175,7 @@ namespace QuabeLio
                 var exceptions = new List<AppointmentOccurrenceDescriptor>();
                 using (var outlookExceptions = pattern.Exceptions)
                     foreach (var exception in outlookExceptions) {
-                        var occurrence = (CreateDescriptorForOccurenceException(exception, pattern));
-                        exceptions.Add(occurrence);
+                        exceptions.Add(CreateDescriptorForOccurenceException(exception, pattern));
                     }
 
                 //If the current OutlookItem is an occurrence, make sure the occurrence is added to the recurrence

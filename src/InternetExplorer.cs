@@ -133,9 +133,9 @@ namespace QuabeLio
                 case PersistentCookieHandling.Suppress:
                     // Both cases use setting code 81 with different option values. Any other enum
                     // value throws NotSupportedException.
-                    return SetOption(81, (int?)3);
+                    return SetOption(81, 3);
                 case PersistentCookieHandling.Reset:
-                    return SetOption(81, (int?)4);
+                    return SetOption(81, 4);
             }
             throw new NotSupportedException(option + " is not a supported option");
         }
@@ -178,7 +178,7 @@ namespace QuabeLio
         private static string CreateCookieData(Cookie cookie)
         {
             // See http://msdn.microsoft.com/en-us/library/aa741339.aspx for format
-            var result = (string.Format("{0} = {1};", cookie.Name, cookie.Value));
+            var result = string.Format("{0} = {1};", cookie.Name, cookie.Value);
             // DateTime.MinValue means the cookie has no expiry, so it is treated as a session
             // cookie.
             if (cookie.Expires != DateTime.MinValue)
