@@ -53,14 +53,14 @@ namespace QuabeLio
 
         internal ComProxy(object comObject)
         {
-            var anyObject = comObject as T;
-            if (anyObject == null)
+            var typedObject = comObject as T;
+            if (typedObject == null)
             {
                 rawComObject = comObject;
             }
             else
             {
-                proxy = new ComInterceptionProxy(anyObject, typeof(T));
+                proxy = new ComInterceptionProxy(typedObject, typeof(T));
             }
 
             isNull = proxy == null;

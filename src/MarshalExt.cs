@@ -64,8 +64,8 @@ namespace QuabeLio
             proxy = null;
             if (System.Runtime.Remoting.RemotingServices.IsTransparentProxy(obj))
             {
-                var transparentProxy = System.Runtime.Remoting.RemotingServices.GetRealProxy(obj);
-                proxy = transparentProxy as ComInterceptionProxy;
+                var realProxy = System.Runtime.Remoting.RemotingServices.GetRealProxy(obj);
+                proxy = realProxy as ComInterceptionProxy;
             }
             return proxy != null;
         }
