@@ -22,8 +22,7 @@ namespace QuabeLio.Mapi
 		{
 			// Reading the value as uint keeps the result non-negative; for example raw -1 becomes
 			// 4294967295.
-			uint rawValue = (uint)value.Value;
-			return rawValue;
+			return (uint)value.Value;
 		}
 	}
 
