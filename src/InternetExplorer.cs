@@ -79,7 +79,7 @@ namespace QuabeLio
             try
             {
                 // PInvoke returns 0 for true and 1 for false which is not OK for a BOOL, just for HRESULTS ...
-                return IEIsProtectedModeURL(url) == 0;
+                return IEIsProtectedModeURL(url) == S_OK;
             }
             catch (Exception ex)
             {
