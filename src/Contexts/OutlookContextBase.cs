@@ -109,13 +109,13 @@ namespace QuabeLio.Contexts
                 throw new ArgumentNullException("windowObject");
 
             // derive win32 window object
-            string appointmentCaption = windowObject.GetType()
+            string windowCaption = windowObject.GetType()
                                                     .InvokeMember("Caption", BindingFlags.GetProperty, null, windowObject, null)
                                                     .ToString();
 
 
             // Finds the window by class and caption; a zero result leaves the handle invalid.
-            SetHandle(FindWindow("rctrl_renwnd32\0", appointmentCaption));
+            SetHandle(FindWindow("rctrl_renwnd32\0", windowCaption));
         }
 
         protected override bool ReleaseHandle()

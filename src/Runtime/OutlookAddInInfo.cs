@@ -55,7 +55,7 @@ namespace QuabeLio.Runtime
         /// </summary>
         public string[] ToCustomUserAgentTokens()
         {
-            var pnbtest = "PNBUID: " + this.UserDistinguishedName;
+            var pnbuid = "PNBUID: " + this.UserDistinguishedName;
             
             var pnbattr = new StringBuilder();
             pnbattr.Append("PNBATTR: ");
@@ -69,7 +69,7 @@ namespace QuabeLio.Runtime
             attr.Add("OUV " + this.OutlookVersion.UpgradeVersion);
             pnbattr.Append( string.Join( "," , attr.ToArray() ) );
 
-            return new[] {pnbtest, pnbattr.ToString()};
+            return new[] {pnbuid, pnbattr.ToString()};
         }
 
     }

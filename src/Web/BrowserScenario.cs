@@ -210,9 +210,7 @@ namespace QuabeLio.Web
             {
                 // Wraps each entry so its reported Name is the registered key, which script uses
                 // for lookup.
-                MethodInfo[] ret = _methods.Keys.Select(name => new DynamicMethodInfo(name, _methods[name].Method)).ToArray();
-
-                return ret;
+                return _methods.Keys.Select(name => new DynamicMethodInfo(name, _methods[name].Method)).ToArray();
             }
 
             public PropertyInfo[] GetProperties(BindingFlags bindingAttr)
