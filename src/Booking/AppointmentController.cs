@@ -159,12 +159,12 @@ namespace QuabeLio.Booking {
                 // One tooltip entry per booking. A quantity is shown only when it is above 1. For
                 // example, 3 "Chair" bookings give "3 Chair" followed by the period in brackets on
                 // the next line.
-                var labelCollection = string.Join(Environment.NewLine,
+                var toolTip = string.Join(Environment.NewLine,
                     CurrentState.TallerelMeeting.BookingInfo.Select(
                         booking =>
                             $"{(booking.Quantity > 1 ? booking.Quantity + " " : string.Empty)}{booking.Name}{Environment.NewLine}({booking.BookingPeriod}) ").ToArray());
 
-                EnableEditBookings(labelCollection);
+                EnableEditBookings(toolTip);
             }
             else {
                 EnableAddBookings();
@@ -584,7 +584,7 @@ namespace QuabeLio.Booking {
 
             private static string EvaluateLocationValue(string currentLocation, string addressLocation)
             {
-                var space = string.Empty;
+                var oldBracketedLocation = string.Empty;
                 // The server location is kept in square brackets inside the Outlook location. For
                 // example, "Room A" with "Main" gives "Room A [Main]".
                 addressLocation = string.IsNullOrEmpty(addressLocation) ? string.Empty : "[" + addressLocation + "]";
@@ -605,13 +605,13 @@ namespace QuabeLio.Booking {
 
                 if (oldStartIndex > -1 && oldEndIndex > -1 && oldEndIndex > oldStartIndex)
                 {
-                    var range1 = oldEndIndex - oldStartIndex + "]".Length;
-                    space = currentLocation.Substring(oldStartIndex, range1);
+                    var oldLength = oldEndIndex - oldStartIndex + "]".Length;
+                    oldBracketedLocation = currentLocation.Substring(oldStartIndex, oldLength);
                 }
 
                 // Replaces the first bracketed part with the new one. For example, "X [Old]" with
                 // "New" gives "X [New]". Passing an empty new value removes the bracketed part.
-                return oldEndIndex != -1 ? currentLocation.Replace(space, addressLocation) : (!string.IsNullOrEmpty(addressLocation) ? currentLocation + " " + addressLocation : currentLocation);
+                return oldEndIndex != -1 ? currentLocation.Replace(oldBracketedLocation, addressLocation) : (!string.IsNullOrEmpty(addressLocation) ? currentLocation + " " + addressLocation : currentLocation);
             }
         }
 

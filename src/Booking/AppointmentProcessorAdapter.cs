@@ -26,12 +26,12 @@ namespace QuabeLio.Booking
                 if (isProcessing)
                     return true;
 
-                AppointmentId item = this.eventQueue.CurrentlyProcessing;
+                AppointmentId processingId = this.eventQueue.CurrentlyProcessing;
 
-                if (item == null)
+                if (processingId == null)
                     return false;
 
-                return item.ApplicationGuid == this.item.ApplicationGuid;
+                return processingId.ApplicationGuid == this.item.ApplicationGuid;
             }
         }
 

@@ -215,8 +215,8 @@ namespace QuabeLio.Booking
 		private AddInInitializationResult InitializationFailureResult(string message)
 		{
 			// The "unable to start" text comes first, then a space, then the specific reason.
-			var postfix = Localization.Localizer.Localize( Messages.UnableToStart );
-			return AddInInitializationResult.Failure(postfix + " " + message);
+			var prefix = Localization.Localizer.Localize( Messages.UnableToStart );
+			return AddInInitializationResult.Failure(prefix + " " + message);
 		}
 	}
 

@@ -80,10 +80,10 @@ namespace QuabeLio.Booking
         {
             get
             {
-                int bookingId;
-                if (TryGetValue(id, out bookingId))
+                int meetingId;
+                if (TryGetValue(id, out meetingId))
                 {
-                    return bookingId;
+                    return meetingId;
                 }
                 // Reading an unknown id throws, so callers that cannot be sure the id is present
                 // should use TryGetValue.

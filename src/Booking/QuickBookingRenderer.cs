@@ -118,9 +118,9 @@ namespace QuabeLio.Booking
             var menuResource = (IOutlookPopupMenuItem)sender;
             // Split on '_' gives ["Resource", resourceId, "Location", locationId], so only indexes
             // 1 and 3 are read.
-            var strs = menuResource.Id.Split('_');
-            var resourceId = strs[1];
-            var locationId = strs[3];
+            var idParts = menuResource.Id.Split('_');
+            var resourceId = idParts[1];
+            var locationId = idParts[3];
 
             ResourceSelected(this, new QuickBookingEventArgs(resourceId, locationId));
         }

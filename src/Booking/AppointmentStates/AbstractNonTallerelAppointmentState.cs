@@ -22,8 +22,8 @@ namespace QuabeLio.Booking.AppointmentStates
         public override AppointmentStateTransition OnParticipantsChanged(System.Collections.Generic.IEnumerable<Descriptors.ParticipantDescriptor> participants, IAppointmentStateContext context)
         {
             // Materialised once so the same list feeds the snapshot and the base call.
-            var part = participants.ToList();
-            var snapshot = Snapshot.WithParticipants(part);
+            var participantList = participants.ToList();
+            var snapshot = Snapshot.WithParticipants(participantList);
             // Inviting any resource mailbox switches to a synthesized booking state, keeping the
             // recurrence info.
             if (snapshot.GetExchangeResourceParticipants().Any())
@@ -31,7 +31,7 @@ namespace QuabeLio.Booking.AppointmentStates
                 return TransitionTo(new SynthesizedTallerelAppointmentState(snapshot, context,RecurrenceInfo));
             }
 
-            return base.OnParticipantsChanged(part, context);
+            return base.OnParticipantsChanged(participantList, context);
         }
 
         protected sealed override AppointmentStateTransition Saved(Tallerel.Interchange.MeetingDescription updatedDescription)
