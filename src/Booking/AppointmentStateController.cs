@@ -86,7 +86,7 @@ namespace QuabeLio.Booking
         {
             lock (syncRoot)
             {
-                Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_294, "Initial state: '" + initialState + "' (" + appointment + ")");
+                Log.Info(UncategorizedLogEvents.Uncategorized_294, "Initial state: '" + initialState + "' (" + appointment + ")");
 
                 // The flag must be set before the initial transition. Otherwise PerformTransition
                 // would queue the initial state instead of applying it.
@@ -146,7 +146,7 @@ namespace QuabeLio.Booking
         /// </summary>
         public void ProcessApplicationResult(AppointmentScenarioResult result)
         {
-            Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_295, String.Format("Booking workflow was completed (Status: {0})", result.WasSuccessful ? "Finalized" : "Aborted"));
+            Log.Info(UncategorizedLogEvents.Uncategorized_295, String.Format("Booking workflow was completed (Status: {0})", result.WasSuccessful ? "Finalized" : "Aborted"));
 
             PerformTransition((state) => state.OnBookingWorkflowCompleted(result, () => appointment.Attendees));
 
@@ -204,8 +204,7 @@ namespace QuabeLio.Booking
                     foreach (var unPerformedTransition in unPerformedStateTransitions)
                     {
                         // Each replayed transition sees the state produced by the one before it.
-                        var unPerformedStateTransition = unPerformedTransition.Compile()(currentState);
-                        UpdateCurrentState(unPerformedStateTransition);
+                        UpdateCurrentState(unPerformedTransition.Compile()(currentState));
                     }
 
                     // The queue is cleared after the replay, so later calls take the
@@ -221,12 +220,11 @@ namespace QuabeLio.Booking
                     // that caused it.
                     try
                     {
-                        AppointmentStateTransition transitionResult = compiledTransition(currentState);
-                        UpdateCurrentState(transitionResult);
+                        UpdateCurrentState(compiledTransition(currentState));
                     }
                     catch (Exception exception)
                     {
-                        Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_600, "An error occurred during a state transition:", exception);
+                        Log.Error(UncategorizedLogEvents.Uncategorized_600, "An error occurred during a state transition:", exception);
                         AppointmentStateTransition errorTransition = new AppointmentStateTransition
                                                                          {
                                                                              Action = StateTransitionAction.None,
@@ -249,7 +247,7 @@ namespace QuabeLio.Booking
             // Initiate already logs the initial state.
             if (currentState != null)
             {
-                Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_296, "Transition: '" + stateTransition + "' (" + appointment + ")");
+                Log.Info(UncategorizedLogEvents.Uncategorized_296, "Transition: '" + stateTransition + "' (" + appointment + ")");
             }
 
             if (stateTransition.Action != StateTransitionAction.None)
@@ -296,7 +294,7 @@ namespace QuabeLio.Booking
                                  };
             }
 
-            Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_297, "Event -> [Recurrence changed]: (" + e.ChangeState + ") (" + appointment + ")");
+            Log.Info(UncategorizedLogEvents.Uncategorized_297, "Event -> [Recurrence changed]: (" + e.ChangeState + ") (" + appointment + ")");
 
             PerformTransition(state => state.OnRecurrenceChanged(recurrenceInfo));
 
@@ -307,7 +305,7 @@ namespace QuabeLio.Booking
             // no state yet, and the recurrence transition is queued alone.
             if (CurrentState != null && CurrentState.AppointmentPeriod != newAppointmentPeriod)
             {
-                Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_298, "Event -> [Rescheduled via recurrence change]: '" + appointment.CurrentAppointmentPeriod.ToTimeString() + "' (" + appointment + ")");
+                Log.Info(UncategorizedLogEvents.Uncategorized_298, "Event -> [Rescheduled via recurrence change]: '" + appointment.CurrentAppointmentPeriod.ToTimeString() + "' (" + appointment + ")");
 
                 PerformTransition(state => state.OnRescheduled(newAppointmentPeriod));
             }
@@ -363,7 +361,7 @@ namespace QuabeLio.Booking
             // A calendar-type match is recognised but produces no transition in this handler.
             if (e.Matched == PropertyChangedPattern.RescheduledInInspector)
             {
-                Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_299, "Event -> [Rescheduled]: '" + appointment.CurrentAppointmentPeriod.ToTimeString() + "' (" + appointment + ")");
+                Log.Info(UncategorizedLogEvents.Uncategorized_299, "Event -> [Rescheduled]: '" + appointment.CurrentAppointmentPeriod.ToTimeString() + "' (" + appointment + ")");
 
                 var newAppointmentPeriod = appointment.CurrentAppointmentPeriod;
 
@@ -378,7 +376,7 @@ namespace QuabeLio.Booking
         /// </summary>
         private void HandleAppointmentClosed(object sender, AppointmentItemEventArgs e)
         {
-            Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_300, "Event -> [Closed]: " + appointment);
+            Log.Info(UncategorizedLogEvents.Uncategorized_300, "Event -> [Closed]: " + appointment);
 
             // Dispose comes first so that a pending reschedule pattern is matched, and its
             // OnRescheduled transition runs, before the close transition below.
@@ -409,13 +407,13 @@ namespace QuabeLio.Booking
         {
             if (CurrentState == null)
             {
-                Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_601, "CurrentState was null in HandleAppointmentSaved");
+                Log.Error(UncategorizedLogEvents.Uncategorized_601, "CurrentState was null in HandleAppointmentSaved");
                 return;
             }
 
             if (appointment.MeetingStatus != MeetingStatus.MeetingCanceled)
             {
-                Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_301, "Event -> [Saved]:" + appointment);
+                Log.Info(UncategorizedLogEvents.Uncategorized_301, "Event -> [Saved]:" + appointment);
 
                 // The id update runs before synchronization, so the state already holds the id
                 // when it decides whether to synchronize.

@@ -62,7 +62,7 @@ namespace QuabeLio.Booking
             catch (Exception e)
             {
                 // Parsing errors are logged and replaced by the defaults rather than rethrown.
-                Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_795, "Error parsing server defined configuration: ", e);
+                Log.Error(UncategorizedLogEvents.Uncategorized_795, "Error parsing server defined configuration: ", e);
                 return new ServerDefinedConfiguration();
             }
         }
