@@ -6,13 +6,7 @@ namespace QuabeLio.Booking
     using System.Linq.Expressions;
 
     using Tallerel;
-    using Tallerel.AdminLibrary.Localization;
-    using Tallerel.Exceptions;
-    using Tallerel.Extensions;
     using Tallerel.Interchange;
-    using Tallerel.Interchange.API;
-    using Tallerel.Interchange.Domain.Extensions;
-    using Tallerel.Logging;
     using Tallerel.Threading;
 
     using QuabeLio.Booking.AppointmentStates;
