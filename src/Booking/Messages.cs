@@ -125,8 +125,8 @@ namespace QuabeLio.Booking
         public static Localizable PleaseContactYourSystemAdministratorToResolveTheIssue = CreateForKey("PleaseContactYourSystemAdministratorToResolveTheIssue");
 
         /// <summary>
-        /// This is a short fragment rather than a full message, presumably combined with other text
-        /// by the caller.
+        /// This is a short fragment rather than a full message; the caller combines it with other
+        /// text.
         /// </summary>
         public static Localizable MustBe = CreateForKey("MustBe");
     }
