@@ -8,7 +8,6 @@ using Tallerel.Interchange;
 using Tallerel.Serialization;
 using Tallerel.Utils;
 using QuabeLio.Contexts;
-using QuabeLio.Runtime;
 using OperatingSystem = Tallerel.Utils.OperatingSystem;
 
 namespace QuabeLio.Booking
@@ -71,9 +70,7 @@ namespace QuabeLio.Booking
         public static string GetEnvironmentDebugInfo<T>(this IOutlookContext<T> context) where T : IOutlookAddIn
         {
             var resultBuilder = new StringBuilder();
-            // This cast assumes AddInInfo is an OutlookAddInInfo, and it throws
-            // InvalidCastException otherwise.
-            resultBuilder.AppendLine("AddIn assembly version: " + ((OutlookAddInInfo)context.AddInInfo).AssemblyVersion);
+            resultBuilder.AppendLine("AddIn assembly version: " + context.AddInInfo.AssemblyVersion);
             resultBuilder.AppendLine("AddIn program folder: " + context.AddInInfo.AddInProgramFolder);
             resultBuilder.AppendLine("CLR version: " + Environment.Version);
             // ApplicationTrust can be null in some AppDomains, which would make this line throw.
@@ -92,9 +89,9 @@ namespace QuabeLio.Booking
             resultBuilder.AppendLine();
 
 
-            resultBuilder.AppendLine("Outlook product name: " + ((OutlookAddInInfo)context.AddInInfo).OutlookVersion.OfficeVersion.GetFriendlyName());
-            resultBuilder.AppendLine("Outlook product version: " + ((OutlookAddInInfo)context.AddInInfo).OutlookVersion.ProductVersion);
-            resultBuilder.AppendLine("Outlook upgrade version: " + ((OutlookAddInInfo)context.AddInInfo).OutlookVersion.UpgradeVersion);
+            resultBuilder.AppendLine("Outlook product name: " + context.AddInInfo.OutlookVersion.OfficeVersion.GetFriendlyName());
+            resultBuilder.AppendLine("Outlook product version: " + context.AddInInfo.OutlookVersion.ProductVersion);
+            resultBuilder.AppendLine("Outlook upgrade version: " + context.AddInInfo.OutlookVersion.UpgradeVersion);
             resultBuilder.AppendLine("Outlook bitness:" + OperatingSystem.GetProcessBitness());
             resultBuilder.AppendLine();
 
