@@ -215,7 +215,7 @@ namespace QuabeLio.Net
             var client = new Tallerel.Net.HttpClient
             {
                 UserAgent = _outlookContext.AddInInfo.UserAgent,
-                MaxNumberOfRetries = 4
+                MaxNumberOfRetries = Constants.MaxNumberOfHttpRequestRetries
             };
             // A null credential leaves the client's own credentials unchanged.
             if (credential != null)

@@ -32,7 +32,7 @@ namespace QuabeLio.Net
 
             // Allow up to four retries per request, matching the connect client in
             // ServiceConnectivity.
-            MaxNumberOfRetries = 4;
+            MaxNumberOfRetries = Constants.MaxNumberOfHttpRequestRetries;
         }
 
         public string DistinguishedName
@@ -324,7 +324,7 @@ namespace QuabeLio.Net
 
                            new KeyValuePair<string, string>("AppointmentId.OriginalOccurrenceStartTime.LocalTime",
                                   outlookAppointmentId.OriginalOccurrenceStartTime.HasValue
-                                  ? outlookAppointmentId.OriginalOccurrenceStartTime.Value.LocalTime.ToString("s")
+                                  ? outlookAppointmentId.OriginalOccurrenceStartTime.Value.LocalTime.ToString(Constants.XmlSerializebleDateFormat)
                                   : string.Empty),
 
                            new KeyValuePair<string, string>("AppointmentId.OriginalOccurrenceStartTime.TimeZoneId", TimeZoneInfoHelper.Local.Id)
