@@ -31,13 +31,13 @@ namespace QuabeLio
 			container.Register<IApplicationSettings>(context.AddIn.ApplicationSettingsProvider);
 			// A factory, so the update URL and credential are read from the session each time it
 			// resolves.
-			container.Register<AddInUpdater>((cContainer, overloads) => new AddInUpdater(Tallerel.IoC.Resolve<ITallerelHttpSession>().GetCheckForUpdatesUrl(), ((IOutlookContext)context).AddInInfo, Tallerel.IoC.Resolve<ITallerelHttpSession>().ServerCredential));
+			container.Register<AddInUpdater>((cContainer, overloads) => new AddInUpdater(Tallerel.IoC.Resolve<ITallerelHttpSession>().GetCheckForUpdatesUrl(), context.AddInInfo, Tallerel.IoC.Resolve<ITallerelHttpSession>().ServerCredential));
 			// Resolve must find the settings registered just above, so the order of these two
 			// lines matters.
-			container.Register<ITallerelHttpSession>(new TallerelHttpSession(new QuabeLioCredentials(((IOutlookContext)context).CurrentProfile.UserDistinguishedName, Resolve<IApplicationSettings>()), ((IOutlookContext)context).AddInInfo.UserAgent));
+			container.Register<ITallerelHttpSession>(new TallerelHttpSession(new QuabeLioCredentials(context.CurrentProfile.UserDistinguishedName, Resolve<IApplicationSettings>()), context.AddInInfo.UserAgent));
 
 			// Delegated to the Outlook context, so the container keeps no instance of its own.
-			container.Register<IExchangeResourceSynchronizer>((cContainer, overloads) => ((IOutlookContext)context).Resolve<IExchangeResourceSynchronizer>());
+			container.Register<IExchangeResourceSynchronizer>((cContainer, overloads) => context.Resolve<IExchangeResourceSynchronizer>());
 		}
 	}
 }

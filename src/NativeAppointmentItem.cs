@@ -15,7 +15,6 @@ namespace QuabeLio
 	public class NativeAppointmentItem : OutlookAppointmentItemBase<object>
 	{
 		private const string NamedPropertyNamespace = "http://schemas.microsoft.com/mapi/id/{{{0}}}/{1:X4}{2:X4}";
-		private const int OrganizerResponse = 1;
 
 		private object _inspector;
 		private Action _open, _write, _send, _close, _activate, _deactivate, _inspectorClose;
@@ -95,7 +94,7 @@ namespace QuabeLio
 
 		public override ParticipantDescriptor GetAppointmentOrganizer()
 		{
-			return this.GetParticipants().FirstOrDefault(x => x.ResponseType == (ParticipantResponseType)OrganizerResponse) ?? GetAppointmentOwner(false);
+			return this.GetParticipants().FirstOrDefault(x => x.ResponseType == ParticipantResponseType.Organizer) ?? GetAppointmentOwner(false);
 		}
 
 		protected override string GetGlobalAppointmentID()
