@@ -333,7 +333,7 @@ namespace QuabeLio.Calendar
             // raised and nothing logged.
             if (IsSyncActionAllowed(syncRequest.Action))
             {
-                var w = Stopwatch.StartNew();
+                var stopwatch = Stopwatch.StartNew();
                 var eventArgs = new SyncRequestEventArgs(syncRequest);
                 // A copy request is tracked by the copy's id, because the copy is the item being
                 // created; every other action uses the appointment's id.
@@ -354,8 +354,8 @@ namespace QuabeLio.Calendar
                     SafeInvokeEventHandler(PerformedSyncRequest, eventArgs);
                 }
 
-                w.Stop();
-                Log.Info(OutlookServiceLogEvents.CalendarSync, "Performed Sync Request", new { w.ElapsedMilliseconds, syncRequest = syncRequest.ToString() });
+                stopwatch.Stop();
+                Log.Info(OutlookServiceLogEvents.CalendarSync, "Performed Sync Request", new { stopwatch.ElapsedMilliseconds, syncRequest = syncRequest.ToString() });
             }
         }
 
