@@ -20,9 +20,8 @@ namespace QuabeLio.Descriptors
                 throw new ArgumentNullException("id");
             }
 
-            var idCollection = IgnoreIds;
             // A null IgnoreIds array means nothing is ignored.
-            return (idCollection ?? Enumerable.Empty<AppointmentId>()).Any(x => x.Equals(id));
+            return (IgnoreIds ?? Enumerable.Empty<AppointmentId>()).Any(x => x.Equals(id));
         }
     }
 }

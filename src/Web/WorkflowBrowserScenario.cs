@@ -68,9 +68,8 @@ namespace QuabeLio.Web
 				return false;
 			}
 
-			var url = context.CurrentUrl;
 			// Either path counts, since the server may land on either page after signup.
-			return url.Contains(Urls.LOGIN_WEB_PATH, Urls.MEETING_LIST_PATH);
+			return context.CurrentUrl.Contains(Urls.LOGIN_WEB_PATH, Urls.MEETING_LIST_PATH);
 		}
 	}
 
@@ -277,8 +276,7 @@ namespace QuabeLio.Web
 				return false;
 			}
 
-			var url = context.CurrentUrl;
-			return url.Contains(Urls.GENERIC_COMPLETION_PATH);
+			return context.CurrentUrl.Contains(Urls.GENERIC_COMPLETION_PATH);
 		}
 	}
 
