@@ -88,7 +88,7 @@ namespace QuabeLio
                                           ?? item.GetAppointmentOwner(participantResolution == ParticipantResolution.IncludeFreeBusy);
 
             sw.Stop();
-            Log.Info((LogEventType)OutlookServiceLogEvents.AppointmentDescriptorCreated, "Appointment Descriptor Created", new
+            Log.Info(OutlookServiceLogEvents.AppointmentDescriptorCreated, "Appointment Descriptor Created", new
             {
                 AppointmentSubject = item.ToString(),
                 SyncTime = sw.ElapsedMilliseconds,
@@ -141,7 +141,7 @@ namespace QuabeLio
             };
 
             timer.Stop();
-            Log.Info((LogEventType)OutlookAddInLogEvents.AppointmentDefinitionCreated, "Appointment definition created", new { SyncTime = timer.ElapsedMilliseconds });
+            Log.Info(OutlookAddInLogEvents.AppointmentDefinitionCreated, "Appointment definition created", new { SyncTime = timer.ElapsedMilliseconds });
             return appointmentDefinition;
         }
 
@@ -206,7 +206,7 @@ namespace QuabeLio
                 descriptor.Exceptions = exceptions.OrderBy(excep => excep.OriginalStartTime).ToArray();
 
                 timer.Stop();
-                Log.Info((LogEventType)OutlookAddInLogEvents.RecurrenceDescriptionCreated, "Finished creating recurrence description", new { SyncTime = timer.ElapsedMilliseconds });
+                Log.Info(OutlookAddInLogEvents.RecurrenceDescriptionCreated, "Finished creating recurrence description", new { SyncTime = timer.ElapsedMilliseconds });
 
                 return descriptor;
             }

@@ -56,7 +56,7 @@ namespace QuabeLio.Calendar
         /// </summary>
         protected override void OnProcessingFailure(CalendarEvent task, Exception exception)
         {
-            Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_578, string.Format("An item event handler (Add, Change or Remove) generated an error: {0}", exception.Message));
+            Log.Error(UncategorizedLogEvents.Uncategorized_578, string.Format("An item event handler (Add, Change or Remove) generated an error: {0}", exception.Message));
         }
 
         void ICalendarEventQueue.Enqueue(CalendarEvent calendarEvent)

@@ -141,7 +141,7 @@ namespace QuabeLio.Mapi
 
             if (mapiObject == null)
             {
-                Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_585, "MAPIObject was null");
+                Log.Error(UncategorizedLogEvents.Uncategorized_585, "MAPIObject was null");
                 return convert(default(T));
             }
 
@@ -182,7 +182,7 @@ namespace QuabeLio.Mapi
             }
             catch (Exception ex)
             {
-                Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_586, "Exception occurred in GetRawProperty", ex);
+                Log.Error(UncategorizedLogEvents.Uncategorized_586, "Exception occurred in GetRawProperty", ex);
                 return convert(default(T));
             }
             finally

@@ -14,12 +14,6 @@ namespace Tallerel
     {
         private static readonly object SyncRoot = new object();
 
-        private static readonly Type[] EventEnums =
-        {
-            typeof(UncategorizedLogEvents), typeof(OutlookServiceLogEvents), typeof(OutlookAddInLogEvents),
-            typeof(ApplicationLogEvents), typeof(UnhandledLogEvents)
-        };
-
         /// <summary>
         /// %APPDATA%\Tallerel\Logs\QuabeLio.log
         /// </summary>
@@ -63,7 +57,7 @@ namespace Tallerel
                 var entry = new StringBuilder();
                 entry.Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture))
                     .Append(' ').Append(level)
-                    .Append(' ').Append(GetEventName(eventType))
+                    .Append(' ').Append(eventType)
                     .Append(": ").Append(message);
                 if (data != null)
                     entry.Append(" | ").Append(data);
@@ -81,23 +75,6 @@ namespace Tallerel
             {
                 // Logging must not fail the operation that logs.
             }
-        }
-
-        /// <summary>
-        /// A LogEventType carries the number of a *LogEvents value; its name is looked up there.
-        /// </summary>
-        private static string GetEventName(Enum eventType)
-        {
-            if (eventType is LogEventType)
-            {
-                var number = Convert.ToInt32(eventType);
-                foreach (var eventEnum in EventEnums)
-                {
-                    if (Enum.IsDefined(eventEnum, number))
-                        return Enum.GetName(eventEnum, number);
-                }
-            }
-            return Convert.ToString(eventType);
         }
     }
 }
