@@ -34,14 +34,14 @@ namespace QuabeLio
                 // item is never rebuilt.
                 if (_appointmentItem == null)
                 {
-                    object appointmentItemZ = GetNativeAppointmentItem();
+                    object nativeItem = GetNativeAppointmentItem();
 
                     // When using the Outlook object model GetOccurrence() method to return the appointment
                     // item that corresponds in time to an Outlook recurrence exception, that appointment
                     // item is the same object as the original, owning appointment item of the recurring series.
                     // See http://blogs.msdn.com/b/mstehle/archive/2010/05/17/how-do-i-write-outlook-add-ins-that-work-with-recurring-items-in-exchange-mode.aspx
                     // So create appointment item objects for the occurrence in exceptions only when they are different from the owning appointment item.
-                    if (owningAppointment.Item == appointmentItemZ)
+                    if (owningAppointment.Item == nativeItem)
                     {
                         // Remembered so ReleaseManagedResources leaves the owning appointment
                         // alone; this wrapper does not own it.
@@ -50,15 +50,15 @@ namespace QuabeLio
 
                         // The raw object is only a second reference to the owning item, so its COM
                         // reference is released here while the owner's wrapper keeps its own.
-                        if (appointmentItemZ.IsComObject())
-                            Marshal.ReleaseComObject(appointmentItemZ);
+                        if (nativeItem.IsComObject())
+                            Marshal.ReleaseComObject(nativeItem);
 
                     }
                     else
                     {
                         // The creator takes ownership of the raw COM object; this wrapper then
                         // owns the result and disposes it on release.
-                        this._appointmentItem = creator(appointmentItemZ, this.OriginalDate, masterAppointment);
+                        this._appointmentItem = creator(nativeItem, this.OriginalDate, masterAppointment);
 
                     }
                 }

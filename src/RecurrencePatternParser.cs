@@ -653,9 +653,9 @@ namespace QuabeLio
             firstDayOfWeek = (DayOfWeek)Enum.Parse(typeof(DayOfWeek), value.ToString());
         }
 
-        private void SetWriterVersion2(string p)
+        private void SetWriterVersion2(string version)
         {
-            writerVersion2 = (p == "00003009") ? WriterVersion2.x00003009 : WriterVersion2.x00003008;
+            writerVersion2 = (version == "00003009") ? WriterVersion2.x00003009 : WriterVersion2.x00003008;
         }
 
         /// <summary>
@@ -1131,9 +1131,9 @@ namespace QuabeLio
                     }
                 }
 
-                int loc = date.Day - weekendDaysBeforeDate;
+                int weekdayIndex = date.Day - weekendDaysBeforeDate;
 
-                return loc <= 4 ? loc : -1;
+                return weekdayIndex <= 4 ? weekdayIndex : -1;
             }
 
             private int GetInstanceForAnyDay(DateTime date)

@@ -84,13 +84,13 @@ namespace SyreTor.Outlook
                         throw new ArgumentException();
                     }
 
-                    var instance2 = pattern.Instance;
+                    var yearNthInstance = pattern.Instance;
                     // Accepts either one weekday or one of the weekend, weekday or daily groups
                     // (see GetSelectedDay).
                     var daySelect = GetSelectedDay(pattern.DayOfWeekMask);
 
                     // Interval is in months here too, as for the yearly type: 12 gives every year.
-                    return new YearlyNthRecurrencePattern((IntervalPeriod)instance2, daySelect, pattern.MonthOfYear, pattern.Interval / 12);
+                    return new YearlyNthRecurrencePattern((IntervalPeriod)yearNthInstance, daySelect, pattern.MonthOfYear, pattern.Interval / 12);
 
 
                 case RecurrenceType.RecursYearly:

@@ -204,17 +204,17 @@ namespace Tallerel.Interchange
                 if (weekRemainder > 0) {
                     DateTime weekRemainderDate = new DateTime(date.Year, date.Month, weekRemainder);
                     // Weekend days among the leftover first days of the month, capped at two.
-                    int num2 = -(GetWeekDayNumber(weekRemainderDate.DayOfWeek) - weekRemainderDate.Day);
+                    int weekendDaysInRemainder = -(GetWeekDayNumber(weekRemainderDate.DayOfWeek) - weekRemainderDate.Day);
 
-                    if (num2 > 0) {
-                        num2 = Math.Min(2, num2);
-                        weekendDaysToAdd += num2;
+                    if (weekendDaysInRemainder > 0) {
+                        weekendDaysInRemainder = Math.Min(2, weekendDaysInRemainder);
+                        weekendDaysToAdd += weekendDaysInRemainder;
                     }
                 }
 
-                int occi = date.Day - weekendDaysToAdd;
-                if (occi > 4) return -1;
-                return occi;
+                int weekdayIndex = date.Day - weekendDaysToAdd;
+                if (weekdayIndex > 4) return -1;
+                return weekdayIndex;
             }
 
             private int GetInstanceForAnyDay(System.DateTime date) {
