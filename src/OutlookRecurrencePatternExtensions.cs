@@ -27,46 +27,46 @@ namespace QuabeLio
             /// Holds no copies; each property forwards to the pattern, so it is only valid while
             /// the pattern is not disposed.
             /// </summary>
-            private readonly OutlookRecurrencePattern _descriptor;
+            private readonly OutlookRecurrencePattern _pattern;
 
             public OutlookRecurrencePatternAdapter(OutlookRecurrencePattern pattern)
             {
-                _descriptor = pattern;
+                _pattern = pattern;
             }
 
             public int DayOfMonth
             {
-                get { return _descriptor.DayOfMonth; }
+                get { return _pattern.DayOfMonth; }
             }
 
             public DaysOfWeek DayOfWeekMask
             {
-                get { return _descriptor.DayOfWeekMask; }
+                get { return _pattern.DayOfWeekMask; }
             }
 
             public int Duration
             {
-                get { return _descriptor.Duration; }
+                get { return _pattern.Duration; }
             }
 
             public DateTimeWithZone EndTime
             {
-                get { return _descriptor.EndTime; }
+                get { return _pattern.EndTime; }
             }
 
             public int Instance
             {
-                get { return _descriptor.Instance; }
+                get { return _pattern.Instance; }
             }
 
             public int Interval
             {
-                get { return _descriptor.Interval; }
+                get { return _pattern.Interval; }
             }
 
             public int MonthOfYear
             {
-                get { return _descriptor.MonthOfYear; }
+                get { return _pattern.MonthOfYear; }
             }
 
             /// <summary>
@@ -74,7 +74,7 @@ namespace QuabeLio
             /// </summary>
             public bool IsInfiniteRecurrence
             {
-                get { return _descriptor.NoEndDate; }
+                get { return _pattern.NoEndDate; }
             }
 
             /// <summary>
@@ -82,32 +82,32 @@ namespace QuabeLio
             /// </summary>
             public int NumberOfOccurrences
             {
-                get { return _descriptor.Occurrences; }
+                get { return _pattern.Occurrences; }
             }
 
             public DateTimeWithZone PatternEndDate
             {
-                get { return _descriptor.PatternEndDate; }
+                get { return _pattern.PatternEndDate; }
             }
 
             public DateTimeWithZone PatternStartDate
             {
-                get { return _descriptor.PatternStartDate; }
+                get { return _pattern.PatternStartDate; }
             }
 
             public RecurrenceType RecurrenceType
             {
-                get { return _descriptor.RecurrenceType; }
+                get { return _pattern.RecurrenceType; }
             }
 
             public bool Regenerate
             {
-                get { return _descriptor.Regenerate; }
+                get { return _pattern.Regenerate; }
             }
 
             public DateTimeWithZone StartTime
             {
-                get { return _descriptor.StartTime; }
+                get { return _pattern.StartTime; }
             }
         }
     }
