@@ -910,8 +910,7 @@ namespace QuabeLio
         {
             AbstractRecurrenceType recurrenceType = GetRecurrenceType();
 
-            var result = recurrenceType.IsOccurrence(dateTime);
-            return result;
+            return recurrenceType.IsOccurrence(dateTime);
         }
 
         private abstract class AbstractRecurrenceType
@@ -994,8 +993,7 @@ namespace QuabeLio
 
             /// <summary>
             /// Counts calendar months between two dates in either order, ignoring days; for
-            /// example, November 2010 to February 2012 gives 1 + 1 + 12 = 15... more precisely 2 +
-            /// 1 + 12 = 15.
+            /// example, November 2010 to February 2012 gives 2 + 1 + 12 = 15.
             /// </summary>
             protected static int CalculateMonthlyDistance(DateTime date1, DateTime date2)
             {

@@ -85,11 +85,8 @@ namespace Tallerel.Interchange
             /// </summary>
             protected System.DateTime PatternStartDateAndTime {
                 get {
-                    System.DateTimeWithZone patternStartDate = _pattern.PatternStartDate;
-                    System.DateTime dateTime = patternStartDate.LocalTime;
-
-                    patternStartDate = _pattern.StartTime;
-                    return dateTime.Add(patternStartDate.LocalTime.TimeOfDay);
+                    System.DateTime startDate = _pattern.PatternStartDate.LocalTime;
+                    return startDate.Add(_pattern.StartTime.LocalTime.TimeOfDay);
                 }
             }
 
@@ -112,12 +109,7 @@ namespace Tallerel.Interchange
                 // For finite patterns the end bound is the end date at the pattern's start time,
                 // so an occurrence on the last day still counts.
                 if (!Pattern.IsInfiniteRecurrence) {
-                    System.DateTime patternEndDateAndTime;
-                    System.DateTimeWithZone patternEndDate = Pattern.PatternEndDate;
-                    System.DateTime dateTime = patternEndDate.LocalTime;
-
-                    patternEndDate = Pattern.StartTime;
-                    patternEndDateAndTime = dateTime.Add(patternEndDate.LocalTime.TimeOfDay);
+                    System.DateTime patternEndDateAndTime = Pattern.PatternEndDate.LocalTime.Add(Pattern.StartTime.LocalTime.TimeOfDay);
 
                     if (StartDate > patternEndDateAndTime)
                         return false;
@@ -148,7 +140,7 @@ namespace Tallerel.Interchange
                 }
 
                 // Plain weekday position: day 15 gives ceiling(15/7) = 3, the third such weekday.
-                return (int)System.Math.Ceiling(((double)date.Day) / 7d);
+                return (int)System.Math.Ceiling(date.Day / 7d);
             }
 
 
