@@ -1044,7 +1044,7 @@ namespace QuabeLio
 
             private DateTimeWithZone? GetOriginalOccurenceStartTime()
             {
-                var calc = new OriginalStartTimeFinder(_item);
+                var finder = new OriginalStartTimeFinder(_item);
 
                 DateTimeRange currentPeriod = null;
                 if (initialized) // If we are inside the constructor, we'll have to ask the calculation to determine the current period itself.
@@ -1052,7 +1052,7 @@ namespace QuabeLio
                     currentPeriod = OriginalAppointmentPeriod; // These getters lazy-load and will call this method when not initialized yet.
                 }
 
-                return calc.GetOriginalOccurenceStartTime(currentPeriod);
+                return finder.GetOriginalOccurenceStartTime(currentPeriod);
             }
             #endregion
 

@@ -232,17 +232,17 @@ namespace Tallerel.Interchange
                 if (date.DayOfWeek != System.DayOfWeek.Saturday && date.DayOfWeek != System.DayOfWeek.Sunday)
                     throw new System.ArgumentException("This method cannot only be called with dates that are Saturdays or Sundays.");
 
-                DateTime month = new DateTime(date.Year, date.Month, 1);
+                DateTime firstOfMonth = new DateTime(date.Year, date.Month, 1);
 
-                int num = 0;
-                DateTime i = month;
+                int weekendDayCount = 0;
+                DateTime i = firstOfMonth;
                 while (i <= date) {
                     if (DayExtensions.IsWeekendDay(i.DayOfWeek))
-                        num++;
+                        weekendDayCount++;
 
                     i = i.AddDays(1d);
                 }
-                return num;
+                return weekendDayCount;
             }
 
             /// <summary>
