@@ -653,9 +653,9 @@ namespace QuabeLio
             firstDayOfWeek = (DayOfWeek)Enum.Parse(typeof(DayOfWeek), value.ToString());
         }
 
-        private void SetWriterVersion2(string p)
+        private void SetWriterVersion2(string version)
         {
-            writerVersion2 = (p == "00003009") ? WriterVersion2.x00003009 : WriterVersion2.x00003008;
+            writerVersion2 = (version == "00003009") ? WriterVersion2.x00003009 : WriterVersion2.x00003008;
         }
 
         /// <summary>
@@ -910,8 +910,7 @@ namespace QuabeLio
         {
             AbstractRecurrenceType recurrenceType = GetRecurrenceType();
 
-            var result = recurrenceType.IsOccurrence(dateTime);
-            return result;
+            return recurrenceType.IsOccurrence(dateTime);
         }
 
         private abstract class AbstractRecurrenceType
@@ -994,8 +993,7 @@ namespace QuabeLio
 
             /// <summary>
             /// Counts calendar months between two dates in either order, ignoring days; for
-            /// example, November 2010 to February 2012 gives 1 + 1 + 12 = 15... more precisely 2 +
-            /// 1 + 12 = 15.
+            /// example, November 2010 to February 2012 gives 2 + 1 + 12 = 15.
             /// </summary>
             protected static int CalculateMonthlyDistance(DateTime date1, DateTime date2)
             {
@@ -1131,9 +1129,9 @@ namespace QuabeLio
                     }
                 }
 
-                int loc = date.Day - weekendDaysBeforeDate;
+                int weekdayIndex = date.Day - weekendDaysBeforeDate;
 
-                return loc <= 4 ? loc : -1;
+                return weekdayIndex <= 4 ? weekdayIndex : -1;
             }
 
             private int GetInstanceForAnyDay(DateTime date)

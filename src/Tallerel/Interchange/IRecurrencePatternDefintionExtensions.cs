@@ -85,11 +85,8 @@ namespace Tallerel.Interchange
             /// </summary>
             protected System.DateTime PatternStartDateAndTime {
                 get {
-                    System.DateTimeWithZone patternStartDate = _pattern.PatternStartDate;
-                    System.DateTime dateTime = patternStartDate.LocalTime;
-
-                    patternStartDate = _pattern.StartTime;
-                    return dateTime.Add(patternStartDate.LocalTime.TimeOfDay);
+                    System.DateTime startDate = _pattern.PatternStartDate.LocalTime;
+                    return startDate.Add(_pattern.StartTime.LocalTime.TimeOfDay);
                 }
             }
 
@@ -112,12 +109,7 @@ namespace Tallerel.Interchange
                 // For finite patterns the end bound is the end date at the pattern's start time,
                 // so an occurrence on the last day still counts.
                 if (!Pattern.IsInfiniteRecurrence) {
-                    System.DateTime patternEndDateAndTime;
-                    System.DateTimeWithZone patternEndDate = Pattern.PatternEndDate;
-                    System.DateTime dateTime = patternEndDate.LocalTime;
-
-                    patternEndDate = Pattern.StartTime;
-                    patternEndDateAndTime = dateTime.Add(patternEndDate.LocalTime.TimeOfDay);
+                    System.DateTime patternEndDateAndTime = Pattern.PatternEndDate.LocalTime.Add(Pattern.StartTime.LocalTime.TimeOfDay);
 
                     if (StartDate > patternEndDateAndTime)
                         return false;
@@ -148,7 +140,7 @@ namespace Tallerel.Interchange
                 }
 
                 // Plain weekday position: day 15 gives ceiling(15/7) = 3, the third such weekday.
-                return (int)System.Math.Ceiling(((double)date.Day) / 7d);
+                return (int)System.Math.Ceiling(date.Day / 7d);
             }
 
 
@@ -204,17 +196,17 @@ namespace Tallerel.Interchange
                 if (weekRemainder > 0) {
                     DateTime weekRemainderDate = new DateTime(date.Year, date.Month, weekRemainder);
                     // Weekend days among the leftover first days of the month, capped at two.
-                    int num2 = -(GetWeekDayNumber(weekRemainderDate.DayOfWeek) - weekRemainderDate.Day);
+                    int weekendDaysInRemainder = -(GetWeekDayNumber(weekRemainderDate.DayOfWeek) - weekRemainderDate.Day);
 
-                    if (num2 > 0) {
-                        num2 = Math.Min(2, num2);
-                        weekendDaysToAdd += num2;
+                    if (weekendDaysInRemainder > 0) {
+                        weekendDaysInRemainder = Math.Min(2, weekendDaysInRemainder);
+                        weekendDaysToAdd += weekendDaysInRemainder;
                     }
                 }
 
-                int occi = date.Day - weekendDaysToAdd;
-                if (occi > 4) return -1;
-                return occi;
+                int weekdayIndex = date.Day - weekendDaysToAdd;
+                if (weekdayIndex > 4) return -1;
+                return weekdayIndex;
             }
 
             private int GetInstanceForAnyDay(System.DateTime date) {
@@ -240,17 +232,17 @@ namespace Tallerel.Interchange
                 if (date.DayOfWeek != System.DayOfWeek.Saturday && date.DayOfWeek != System.DayOfWeek.Sunday)
                     throw new System.ArgumentException("This method cannot only be called with dates that are Saturdays or Sundays.");
 
-                DateTime month = new DateTime(date.Year, date.Month, 1);
+                DateTime firstOfMonth = new DateTime(date.Year, date.Month, 1);
 
-                int num = 0;
-                DateTime i = month;
+                int weekendDayCount = 0;
+                DateTime i = firstOfMonth;
                 while (i <= date) {
                     if (DayExtensions.IsWeekendDay(i.DayOfWeek))
-                        num++;
+                        weekendDayCount++;
 
                     i = i.AddDays(1d);
                 }
-                return num;
+                return weekendDayCount;
             }
 
             /// <summary>
