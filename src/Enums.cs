@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography;
 using Tallerel;
-using Tallerel.Extensions;
 using QuabeLio.Contexts;
 using QuabeLio.Descriptors;
 using QuabeLio.Runtime;

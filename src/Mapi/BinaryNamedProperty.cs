@@ -1,5 +1,3 @@
-using QuabeLio.Commons;
-
 namespace QuabeLio.Mapi
 {
 	/// <summary>

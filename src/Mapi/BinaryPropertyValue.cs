@@ -1,4 +1,3 @@
-using QuabeLio.Commons;
 using Tallerel.Utils;
 
 namespace QuabeLio.Mapi

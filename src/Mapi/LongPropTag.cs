@@ -1,5 +1,4 @@
 using System;
-using QuabeLio.Commons;
 
 namespace QuabeLio.Mapi
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using QuabeLio.Commons;
 using QuabeLio.Modules;
-using QuabeLio.Outlook;
 using System.Reflection;
 using Tallerel;
 using System.Windows.Forms;
