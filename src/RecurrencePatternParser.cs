@@ -1120,8 +1120,8 @@ namespace QuabeLio
                 int daysPast = date.Day % 7;
                 if (daysPast > 0)
                 {
-                    DateTime firstDayOfWeek = new DateTime(date.Year, date.Month, daysPast);
-                    int daysDiff = -(GetWeekDayNumber(firstDayOfWeek.DayOfWeek) - firstDayOfWeek.Day);
+                    DateTime weekRemainderDate = new DateTime(date.Year, date.Month, daysPast);
+                    int daysDiff = -(GetWeekDayNumber(weekRemainderDate.DayOfWeek) - weekRemainderDate.Day);
                     if (daysDiff > 0)
                     {
                         daysDiff = Math.Min(2, daysDiff);
